@@ -10,8 +10,6 @@ using System.Drawing.Imaging;
 
 using Microsoft.Win32;
 using System.Xml.Serialization;
-using System.Web.UI;
-using System.Web.UI.HtmlControls;
 
 using Scheduler;
 using Scheduler.Classes;
@@ -238,7 +236,7 @@ namespace HSPI_ImperiHome
 
             if (control != null)
             {
-                if (hs.CAPIControlHandler(control) != CAPI.CAPIControlResponse.All_Done)
+                if (hs.CAPIControlHandler(control) != CAPI.CAPIControlResponse.All_Success)
                 {
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to turn {0} device {1}", on ? "on" : "off", devRef) };
                 }
@@ -268,7 +266,7 @@ namespace HSPI_ImperiHome
                 int hsLevel = Util.PercentToCustomScaleValue((int)level, (int)control.Range.RangeStart, (int)control.Range.RangeEnd);
                 control.ControlValue = hsLevel;
                 
-                if (hs.CAPIControlHandler(control) != CAPI.CAPIControlResponse.All_Done)
+                if (hs.CAPIControlHandler(control) != CAPI.CAPIControlResponse.All_Success)
                 {
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} level to {1}", devRef, level) };
                 }    

@@ -8,8 +8,8 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Web;
 using HomeSeerAPI;
-using HomeSeerAPI.CAPI;
-using HomeSeerAPI.DeviceTypeInfo_m;
+using static HomeSeerAPI.CAPI;
+using static HomeSeerAPI.DeviceTypeInfo_m;
 using Scheduler.Classes;
 
 namespace HSPI_ImperiHome

@@ -95,7 +95,7 @@ namespace HSPI_ImperiHome
             {
                 CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(c);
 
-                if (resp != CAPI.CAPIControlResponse.CONTROL_ACCEPTED)
+                if (resp != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} level to {1}", devId, level) };
             
             }
@@ -119,7 +119,7 @@ namespace HSPI_ImperiHome
             {
                 CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(c);
 
-                if (resp != CAPI.CAPIControlResponse.CONTROL_ACCEPTED)
+                if (resp != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to stop device {0}", devId) };
             }
             else

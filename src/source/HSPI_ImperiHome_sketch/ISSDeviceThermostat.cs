@@ -174,7 +174,7 @@ namespace HSPI_ImperiHome
             {
                 CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(modeCtrl);
 
-                if (resp != CAPI.CAPIControlResponse.CONTROL_ACCEPTED)
+                if (resp != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} value to {1}", modeDevId, modeCtrl.ControlValue) };
             }
             else
@@ -195,7 +195,7 @@ namespace HSPI_ImperiHome
             {
                 CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(modeCtrl);
 
-                if (resp != CAPI.CAPIControlResponse.CONTROL_ACCEPTED)
+                if (resp != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} value to {1}", modeDevId, modeCtrl.ControlValue) };
             }
             else
@@ -229,7 +229,7 @@ namespace HSPI_ImperiHome
                 
                 CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(spCtrl);
 
-                if (resp != CAPI.CAPIControlResponse.CONTROL_ACCEPTED)
+                if (resp != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} value to {1}", spDevId, setpoint) };
             }
             else
