@@ -31,6 +31,7 @@ namespace HSPI_ImperiHome
                 Id = id;
             }
             Name = name;
+            Room = LocalJpegUrl = LocalMjpegUrl = RemoteJpegUrl = RemoteMjpegUrl = Login = Password = string.Empty;
         }
 
         public void DeleteFromIni()

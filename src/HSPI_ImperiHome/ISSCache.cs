@@ -467,6 +467,9 @@ namespace HSPI_ImperiHome
                 if (newDevice != null)
                 {
                     var dvRefReal = newDevice.Device.get_Ref(null);
+                    var autoGenType = Array.FindIndex(m_app.AllAutoGenDevices, devices => devices.ContainsKey(dvRefReal));
+                    if (autoGenType >= 0 && !m_app.IsAutoGenDeviceEnabled((AutoGenDeviceType)autoGenType, dvRefReal))
+                        return;
                     m_autoGenDevices.AddOrUpdate(dvRefReal, newDevice, (k, v) => newDevice);
 
                     Logger.LogDebug("ISSCache: Device {0} (ref={1}) added or updated", newDevice.name, dvRefReal);

@@ -190,7 +190,8 @@ namespace HSPI_ImperiHome
                         // ThermostatTemperature / ThermostatSetpoint / ThermostatMode
                         if ( (deviceType.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Temperature) 
                             || (deviceType.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Setpoint)
-                            || (deviceType.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Mode_Set))
+                            || (deviceType.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Mode_Set)
+                            || (deviceType.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Fan_Mode_Set))
                         {
                             var arrAssoc = dev.get_AssociatedDevices(hs);
                             if ((arrAssoc != null) && (arrAssoc.Count() > 0))

@@ -704,6 +704,8 @@ namespace HSPI_ImperiHome
 										string location2 = dev.get_Location2(null);
 										string key = location2 + " " + location + " " + dev.get_Name(null);
 										m_allDevices[changedDevRef] = key.Trim();
+										m_cache.UpdateDevice(changedDevRef);
+										m_cache.UpdateRooms();
 									}
 								} else {
 									Logger.LogDebug($"Device {changedDevRef} added");

@@ -129,6 +129,24 @@ namespace HSPI_ImperiHome
             return new ISSActionResponseObject { success = true, errormsg = "ok" };
         }
 
+        private ISSActionResponseObject Pulse(bool up)
+        {
+            if (Device == null) return new ISSActionResponseObject { success = false, errormsg = "no Device attached to this ISSShutter device" };
+
+            IHSApplication hs = ImperiHomeApp.GetInstance().HS;
+            int devId = Device.get_Ref(null);
+            double ctrlValue = up ? Data.CtrlOpen : Data.CtrlClose;
+            CAPI.CAPIControl c = Array.Find(hs.CAPIGetControlEx(devId, true), ctrl => ctrl.ControlValue == ctrlValue);
+
+            if (c == null)
+                return new ISSActionResponseObject { success = false, errormsg = string.Format("can't find  control for device {0}", devId) };
+
+            if (hs.CAPIControlHandler(c) != CAPI.CAPIControlResponse.All_Success)
+                return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to pulse device {0} {1}", devId, up ? "up" : "down") };
+
+            return new ISSActionResponseObject { success = true, errormsg = "ok" };
+        }
+
         public override ISSActionResponseObject DoAction(string actionName, string actionParams)
         {
             ISSActionResponseObject resp = new ISSActionResponseObject();
@@ -153,7 +171,15 @@ namespace HSPI_ImperiHome
                 }
             }
             else if (actionName.ToLower() == "pulseshutter")
-            { }
+            {
+                if ((actionParams == "up") || (actionParams == "down"))
+                    resp = Pulse(actionParams == "up");
+                else
+                {
+                    resp.success = false;
+                    resp.errormsg = string.Format("cannot parse params {0} for pulseShutter action", actionParams);
+                }
+            }
             else if (actionName.ToLower() == "stopshutter")
             {
                 resp = Stop();
