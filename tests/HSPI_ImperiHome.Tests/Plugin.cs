@@ -43,7 +43,7 @@ namespace HSPI_ImperiHome.Tests
             HomeSeerHost.WatchConsole = false;
             m_main = new Thread(() => Program.Main(new[] { "server=127.0.0.1", "instance=" + instance }));
             m_main.Start();
-            for (int i = 0; i < 200 && (HomeSeerHost.Current == null || !HomeSeerHost.Current.Running || App.ISSCache == null || !App.ISSCache.ISSDevices.Any() || App.ISSServer == null); i++)
+            for (int i = 0; i < 200 && (HomeSeerHost.Current == null || !HomeSeerHost.Current.Running || App.ISSCache == null || !App.ISSCache.ISSDevices.Any() || !Serving); i++)
             {
                 Thread.Sleep(50);
             }
@@ -51,6 +51,8 @@ namespace HSPI_ImperiHome.Tests
             WebPort = HS.WebPort;
             IssPort = Convert.ToInt32(HS.GetINISetting("ISS", "port", "8090", App.IniFile));
         }
+
+        private bool Serving => App.ISSServer is ISSServerCustom server ? server.IsRunning() : App.ISSServer != null;
 
         public static int FreePort()
         {

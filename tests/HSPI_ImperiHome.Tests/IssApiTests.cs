@@ -1,0 +1,332 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using HSPI_ImperiHome;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace HSPI_ImperiHome.Tests
+{
+    // The ImperiHome app's jobs on the ISS API, against the stand-in's sample house
+    public class IssApiTests
+    {
+        private static JObject Act(Plugin plugin, string id, string action, string param = "")
+        {
+            return plugin.Iss($"devices/{id}/action/{action}/{param}");
+        }
+
+        private static void AssertDone(JObject answer)
+        {
+            Assert.True((bool)answer["success"], (string)answer["errormsg"]);
+        }
+
+        [Fact]
+        public void SystemAndRooms()
+        {
+            using var plugin = new Plugin(ini: "system_id=My House\n");
+            Assert.Equal("My House", (string)plugin.Iss("system")["id"]);
+            var rooms = plugin.Iss("rooms")["rooms"].Select(r => (string)r["id"] + "=" + (string)r["name"]).ToList();
+            Assert.Contains("LLiving Room=Living Room", rooms);
+            Assert.Contains("G2=Security", rooms);
+
+            plugin.App.GroupDevicesBy = "location2";
+            plugin.App.ISSCache.Build();
+            Assert.Equal("LGround Floor", (string)plugin.Device("D1")["room"]);
+        }
+
+        [Fact]
+        public void DevicesBuiltFromHomeSeerControls()
+        {
+            using var plugin = new Plugin(ini: "[DEVICES]\ndimmer_enabled_by_default=False\ndisabled_onoffdevice=4\n");
+            Assert.Equal("DevSwitch", (string)plugin.Device("D1")["type"]);
+            Assert.Equal("1", Plugin.Param(plugin.Device("D3"), "Status"));
+            var thermostat = plugin.Device("D10");
+            Assert.Equal("DevThermostat", (string)thermostat["type"]);
+            Assert.Equal("20.5", Plugin.Param(thermostat, "curtemp"));
+            Assert.Equal("Heat", Plugin.Param(thermostat, "curmode"));
+            Assert.Equal("Off,Heat,Cool,Auto", Plugin.Param(thermostat, "availablemodes"));
+            Assert.Equal("25", Plugin.Param(thermostat, "cursetpoint1"));
+            Assert.Null(plugin.Device("D2"));
+            Assert.Null(plugin.Device("D4"));
+
+            // a disabled device stays out when its value changes
+            plugin.HS.SetDeviceValue(4, 100);
+            plugin.HS.SetDeviceValue(1, 100);
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("D1"), "Status") == "1");
+            Assert.Null(plugin.Device("D4"));
+
+            plugin.App.SetAutoGenDeviceEnabled(AutoGenDeviceType.Dimmer, 2, true);
+            Assert.Equal("DevDimmer", (string)plugin.Device("D2")["type"]);
+        }
+
+        [Fact]
+        public void SwitchDimmerAndLockActions()
+        {
+            using var plugin = new Plugin();
+            AssertDone(Act(plugin, "D1", "setStatus", "1"));
+            Assert.Equal(100, plugin.Value(1));
+            AssertDone(Act(plugin, "D2", "setLevel", "40"));
+            Assert.Equal(40, plugin.Value(2));
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("D2"), "Level") == "40");
+            AssertDone(Act(plugin, "D3", "setStatus", "0"));
+            Assert.Equal(0, plugin.Value(3));
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("D3"), "Status") == "0");
+        }
+
+        [Fact]
+        public void BadRequestsAnswerWhatIsWrong()
+        {
+            using var plugin = new Plugin();
+            var answer = Act(plugin, "D1", "setStatus", "2");
+            Assert.False((bool)answer["success"]);
+            Assert.Equal("cannot parse params 2 for setStatus action", (string)answer["errormsg"]);
+            Assert.Equal("cannot parse params 140 for setLevel action", (string)Act(plugin, "D2", "setLevel", "140")["errormsg"]);
+            Assert.Equal("can't find Dim control for device 1", (string)Act(plugin, "D1", "setLevel", "40")["errormsg"]);
+            Assert.Equal("cannot find ISS device id: d99", (string)Act(plugin, "D99", "setStatus", "1")["errormsg"]);
+            Assert.Equal("action dance non implemented", (string)Act(plugin, "D1", "dance")["errormsg"]);
+            Assert.Equal("action setstatus non implemented", (string)Act(plugin, "E100", "setStatus", "1")["errormsg"]);
+            Assert.Equal(0, plugin.Value(1));
+        }
+
+        [Fact]
+        public void ThermostatActionsReachTheChildDevices()
+        {
+            using var plugin = new Plugin();
+            AssertDone(Act(plugin, "D10", "setMode", "Cool"));
+            Assert.Equal(2, plugin.Value(13));
+            AssertDone(Act(plugin, "D10", "setFanMode", "On"));
+            Assert.Equal(1, plugin.Value(14));
+            AssertDone(Act(plugin, "D10", "setSetPoint", "22.5"));
+            Assert.Equal(22.5, plugin.Value(12));
+            AssertDone(Act(plugin, "D10", "setSetPoint1", "24"));
+            Assert.Equal(24, plugin.Value(15));
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("D10"), "curfanmode") == "On" && Plugin.Param(plugin.Device("D10"), "cursetpoint") == "22.5");
+            Assert.Equal("Cool", Plugin.Param(plugin.Device("D10"), "curmode"));
+            Assert.False((bool)Act(plugin, "D10", "setMode", "Turbo")["success"]);
+        }
+
+        [Fact]
+        public void ScenesRunEventsAndHonourTicks()
+        {
+            using var plugin = new Plugin();
+            Assert.Equal("G1", (string)plugin.Device("E100")["room"]);
+            AssertDone(Act(plugin, "E100", "launchScene"));
+            Assert.True(plugin.HS.Event_Info_All().First(e => e.Event_Ref == 100).Last_Triggered > DateTime.Now.AddMinutes(-1));
+
+            plugin.App.SetEventEnabled(101, false);
+            plugin.App.SetEventGroupEnabled(2, false);
+            Assert.Null(plugin.Device("E101"));
+            Assert.Null(plugin.Device("E102"));
+            Assert.DoesNotContain(plugin.Iss("rooms")["rooms"], r => (string)r["id"] == "G2");
+            Assert.NotNull(plugin.Device("E100"));
+        }
+
+        [Fact]
+        public void SecurityDeviceTrips()
+        {
+            using var plugin = new Plugin();
+            int id = plugin.App.AddNewSecurityDevice();
+            plugin.App.SetSecurityDeviceType(id, ISSDeviceType.DevDoor);
+            plugin.App.SetSecurityDeviceDevice(id, 1, 22);
+            var door = plugin.Device("Y" + id);
+            Assert.Equal("Back Door Sensor", (string)door["name"]);
+            Assert.Equal("0", Plugin.Param(door, "Tripped"));
+            plugin.HS.SetDeviceValue(22, 1);
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("Y" + id), "Tripped") == "1");
+            Assert.True(long.Parse(Plugin.Param(plugin.Device("Y" + id), "lasttrip")) > 0);
+        }
+
+        [Fact]
+        public void SensorsShowValuesUnitsAndGraphable()
+        {
+            using var plugin = new Plugin();
+            int id = plugin.App.AddNewSensor();
+            plugin.App.SetSensorType(id, ISSDeviceType.DevTempHygro);
+            plugin.App.SetSensorDevice(id, 1, 20);
+            plugin.App.SetSensorDevice(id, 2, 21);
+            plugin.App.SetSensorGraphable(id, 1, true);
+            var sensor = plugin.Device("S" + id);
+            Assert.Equal("DevTempHygro", (string)sensor["type"]);
+            var temp = sensor["params"].First(p => (string)p["key"] == "temp");
+            Assert.Equal("12.5", (string)temp["value"]);
+            Assert.Equal("°C", (string)temp["unit"]);
+            Assert.True((bool)temp["graphable"]);
+            Assert.Equal("65", Plugin.Param(sensor, "hygro"));
+
+            int generic = plugin.App.AddNewSensor();
+            plugin.App.SetSensorDevice(generic, 1, 30);
+            plugin.App.SetSensorStringStatus(generic, true);
+            Assert.Equal("Disarmed", Plugin.Param(plugin.Device("S" + generic), "Value"));
+        }
+
+        [Fact]
+        public void SensorHistoryComesBackFromTheDatabase()
+        {
+            using var plugin = new Plugin(ini: "[SENSORS]\npolling_interval=100\n");
+            int id = plugin.App.AddNewSensor();
+            plugin.App.SetSensorType(id, ISSDeviceType.DevTemperature);
+            plugin.App.SetSensorDevice(id, 1, 20);
+            plugin.App.SetSensorGraphable(id, 1, true);
+            long start = (long)Util.DateTimeToUnixTimestamp(DateTime.Now);
+            Plugin.Eventually(() => plugin.Iss($"devices/S{id}/Value/histo/{start}/{start + 60000}")["values"].Any());
+            var value = plugin.Iss($"devices/S{id}/Value/histo/{start}/{start + 60000}")["values"].First();
+            Assert.Equal(12.5, (double)value["value"]);
+            Assert.Empty(plugin.Iss($"devices/S{id}/Value/histo/0/{start - 1}")["values"]);
+        }
+
+        [Fact]
+        public void MultiSwitchListsChoicesAndSelectsOne()
+        {
+            using var plugin = new Plugin();
+            int id = plugin.App.AddNewMultiSwitch();
+            plugin.App.SetMultiSwitchDevice(id, 30);
+            plugin.App.SetMultiSwitchControlHidden(id, 3, true);
+            var multi = plugin.Device("M" + id);
+            Assert.Equal("Alarm Mode", (string)multi["name"]);
+            Assert.Equal("Disarmed,Home,Away", Plugin.Param(multi, "Choices"));
+            AssertDone(Act(plugin, "M" + id, "setChoice", "Away"));
+            Assert.Equal(2, plugin.Value(30));
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("M" + id), "Value") == "Away");
+            Assert.False((bool)Act(plugin, "M" + id, "setChoice", "Party")["success"]);
+        }
+
+        [Fact]
+        public void RgbLightInEachColorSystem()
+        {
+            using var plugin = new Plugin();
+            int id = plugin.App.AddNewRGBLight();
+            plugin.App.SetRGBLightOnOffDevice(id, 40);
+            plugin.App.SetRGBLightOnCtrl(id, 1);
+            plugin.App.SetRGBLightOffCtrl(id, 0);
+            plugin.App.SetRGBLightDimmable(id, true);
+            plugin.App.SetRGBLightDimDevice(id, 41);
+            plugin.App.SetRGBLightColorSystem(id, ColorSystem.RGB);
+            plugin.App.SetRGBLightColorXDevice(id, 42);
+            plugin.App.SetRGBLightColorYDevice(id, 43);
+            plugin.App.SetRGBLightColorZDevice(id, 44);
+
+            AssertDone(Act(plugin, "R" + id, "setStatus", "1"));
+            Assert.Equal(1, plugin.Value(40));
+            AssertDone(Act(plugin, "R" + id, "setLevel", "40"));
+            Assert.Equal(40, plugin.Value(41));
+            AssertDone(Act(plugin, "R" + id, "setColor", "FFFF8000"));
+            Assert.Equal(new double[] { 255, 128, 0 }, new[] { plugin.Value(42), plugin.Value(43), plugin.Value(44) });
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("R" + id), "color") == "FFFF8000" && Plugin.Param(plugin.Device("R" + id), "Level") == "40");
+            Assert.Equal("1", Plugin.Param(plugin.Device("R" + id), "Status"));
+
+            // hue 240 of 360, full saturation, value 1 (HSV) or lightness 20 of 100 (HSL), on 0-255 devices
+            foreach (var (system, color, z) in new[] { (ColorSystem.HSV, "FF0000FF", 255d), (ColorSystem.HSL, "FF000066", 51d) })
+            {
+                plugin.App.SetRGBLightColorSystem(id, system);
+                plugin.App.SetRGBLightColorXDevice(id, 42);
+                plugin.App.SetRGBLightColorYDevice(id, 43);
+                plugin.App.SetRGBLightColorZDevice(id, 44);
+                AssertDone(Act(plugin, "R" + id, "setColor", color));
+                Assert.Equal(new double[] { 170, 255, z }, new[] { plugin.Value(42), plugin.Value(43), plugin.Value(44) });
+                Plugin.Eventually(() => Plugin.Param(plugin.Device("R" + id), "color") == color);
+            }
+
+            plugin.App.SetRGBLightColorSystem(id, ColorSystem.ColorPicker);
+            plugin.App.SetRGBLightColorXDevice(id, 45);
+            Assert.Equal("FFFF8000", Plugin.Param(plugin.Device("R" + id), "color"));
+            AssertDone(Act(plugin, "R" + id, "setColor", "FF00FF00"));
+            Assert.Equal("00ff00", ((Scheduler.Classes.DeviceClass)plugin.HS.GetDeviceByRef(45)).get_devString(null));
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("R" + id), "color") == "FF00FF00");
+        }
+
+        [Fact]
+        public void ShutterLevelStopAndPulse()
+        {
+            using var plugin = new Plugin();
+            int id = plugin.App.AddNewShutter();
+            plugin.App.SetShutterDevice(id, 50);
+            plugin.App.SetShutterPulseControl(id, true, 100);
+            plugin.App.SetShutterPulseControl(id, false, 0);
+            plugin.App.SetShutterStopControl(id, 255);
+            plugin.App.SetShutterSetLevelControl(id, 1);
+            Assert.Equal("1", Plugin.Param(plugin.Device("H" + id), "stopable"));
+
+            AssertDone(Act(plugin, "H" + id, "setLevel", "40"));
+            Assert.Equal(40, plugin.Value(50));
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("H" + id), "Level") == "40");
+            AssertDone(Act(plugin, "H" + id, "stopShutter"));
+            Assert.Equal(255, plugin.Value(50));
+            AssertDone(Act(plugin, "H" + id, "pulseShutter", "up"));
+            Assert.Equal(100, plugin.Value(50));
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("H" + id), "Level") == "100");
+            AssertDone(Act(plugin, "H" + id, "pulseShutter", "down"));
+            Assert.Equal(0, plugin.Value(50));
+            Assert.Equal("cannot parse params sideways for pulseShutter action", (string)Act(plugin, "H" + id, "pulseShutter", "sideways")["errormsg"]);
+        }
+
+        [Fact]
+        public void CameraUrlsCarryTheLogin()
+        {
+            using var plugin = new Plugin();
+            var camera = new Camera("Porch");
+            plugin.App.AddCamera(camera);
+            plugin.App.SetCameraLogin(camera.Id, "admin");
+            plugin.App.SetCameraPassword(camera.Id, "secret");
+            plugin.App.SetCameraLocalJpegUrl(camera.Id, "http://192.0.2.10/snap.jpg");
+            plugin.App.SetCameraRoom(camera.Id, "Garden");
+            var device = plugin.Device("C" + camera.Id);
+            Assert.Equal("DevCamera", (string)device["type"]);
+            Assert.Equal("LGarden", (string)device["room"]);
+            Assert.Equal("http://admin:secret@192.0.2.10/snap.jpg", Plugin.Param(device, "localjpegurl"));
+        }
+
+        [Fact]
+        public void HomeSeerChangesShowWithoutRestart()
+        {
+            using var plugin = new Plugin();
+            plugin.HS.RenameDevice(1, "Lounge Light");
+            Plugin.Eventually(() => (string)plugin.Device("D1")["name"] == "Lounge Light");
+            plugin.HS.DeleteDevice(4);
+            Plugin.Eventually(() => plugin.Device("D4") == null);
+            plugin.HS.SetDeviceValue(11, 19);
+            Plugin.Eventually(() => Plugin.Param(plugin.Device("D10"), "curtemp") == "19");
+        }
+
+        [Fact]
+        public void CustomServerAsksCredentialsServesHttpsAndStops()
+        {
+            using var plugin = new Plugin();
+            var server = (ISSServerCustom)plugin.App.ISSServer;
+            server.Username = "user";
+            server.Password = "pass";
+            string url = $"http://127.0.0.1:{server.Port}/issapi/system";
+            using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true });
+            var denied = http.GetAsync(url).Result;
+            Assert.Equal(HttpStatusCode.Unauthorized, denied.StatusCode);
+            Assert.Equal("Basic", denied.Headers.WwwAuthenticate.First().Scheme);
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("user:pass")));
+            Assert.Contains("apiversion", http.GetStringAsync(url).Result);
+
+            server.SslPort = Plugin.FreePort();
+            server.SslEnabled = true;
+            Assert.Contains("apiversion", http.GetStringAsync($"https://127.0.0.1:{server.SslPort}/issapi/system").Result);
+
+            server.Stop();
+            Assert.False(server.IsRunning());
+            Assert.ThrowsAny<Exception>(() => http.GetStringAsync(url).Result);
+            server.Start();
+            Assert.Contains("apiversion", http.GetStringAsync(url).Result);
+        }
+
+        [Fact]
+        public void IssThroughHomeSeerWebServer()
+        {
+            using var plugin = new Plugin();
+            plugin.App.UseCustomHttpServer = false;
+            var devices = JObject.Parse(plugin.Page("ImperiHomeISS/devices"));
+            Assert.Contains(devices["devices"], d => (string)d["id"] == "D1");
+            var answer = JObject.Parse(plugin.Page("ImperiHomeISS/devices/D1/action/setStatus/1"));
+            Assert.True((bool)answer["success"]);
+            Assert.Equal(100, plugin.Value(1));
+            Assert.Contains("ImperiHome Plugin", plugin.Page());
+        }
+    }
+}
