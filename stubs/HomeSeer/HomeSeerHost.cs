@@ -513,7 +513,15 @@ namespace HomeSeerAPI
             m_web = new HttpListener();
             m_web.Prefixes.Add($"http://127.0.0.1:{WebPort}/");
             m_web.Prefixes.Add($"http://localhost:{WebPort}/");
-            m_web.Start();
+            try
+            {
+                m_web.Start();
+            }
+            catch (HttpListenerException ex)
+            {
+                WriteLog("Error", $"Web server cannot start on port {WebPort}: {ex.Message}");
+                return;
+            }
             WriteLog("Info", $"Web server at http://127.0.0.1:{WebPort}/");
             var listener = m_web;
             new Thread(() =>

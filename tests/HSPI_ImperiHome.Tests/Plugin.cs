@@ -37,6 +37,9 @@ namespace HSPI_ImperiHome.Tests
             if (dir == null)
             {
                 File.WriteAllText("Config/settings.ini", $"[Settings]\ngWebSvrPort={FreePort()}\ngGlobalTempScaleF=False\n");
+            }
+            if (!File.Exists(iniFile))
+            {
                 File.WriteAllText(iniFile, $"[ISS]\nport={FreePort()}\n" + ini);
             }
             typeof(ImperiHomeApp).GetField("s_objSingletonInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);

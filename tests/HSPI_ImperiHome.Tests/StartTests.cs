@@ -25,5 +25,23 @@ namespace HSPI_ImperiHome.Tests
             Assert.True(plugin.App.WillShutDown);
             Assert.Null(plugin.App.ISSServer);
         }
+
+        [Fact]
+        public void SecondInstanceKeepsItsOwnIniDbAndPage()
+        {
+            string dir;
+            using (var first = new Plugin())
+            {
+                first.App.GroupDevicesBy = "location2";
+                dir = first.Dir;
+            }
+            using var second = new Plugin(instance: "Upstairs", dir: dir);
+            Assert.Equal("ImperiHome_Upstairs.ini", second.App.IniFile);
+            Assert.Equal("location1", second.App.GroupDevicesBy);
+            Assert.True(File.Exists("Data/ImperiHome/imperihome_Upstairs.db"));
+            Assert.Equal("HS3 " + System.Environment.MachineName + " Upstairs", (string)second.Iss("system")["id"]);
+            string page = second.Page("imperihomeconfig:Upstairs");
+            Assert.Contains("hsPost(&#39;imperihomeconfig:Upstairs&#39;", page);
+        }
     }
 }
