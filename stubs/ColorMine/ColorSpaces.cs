@@ -57,20 +57,9 @@ namespace ColorMine.ColorSpaces
 
         public override void Initialize(IRgb color)
         {
-            double r = color.R / 255.0;
-            double g = color.G / 255.0;
-            double b = color.B / 255.0;
-            double max = Math.Max(r, Math.Max(g, b));
-            double min = Math.Min(r, Math.Min(g, b));
-            double delta = max - min;
+            H = Hue.FromRgb(color, out double max, out double min);
             double l = (max + min) / 2.0;
-            double s = 0.0;
-            if (delta > 0.0)
-            {
-                s = delta / (1.0 - Math.Abs(2.0 * l - 1.0));
-            }
-            H = Hue.FromRgb(r, g, b, max, delta);
-            S = s * 100.0;
+            S = max > min ? (max - min) / (1.0 - Math.Abs(2.0 * l - 1.0)) * 100.0 : 0.0;
             L = l * 100.0;
         }
 
@@ -91,14 +80,8 @@ namespace ColorMine.ColorSpaces
 
         public override void Initialize(IRgb color)
         {
-            double r = color.R / 255.0;
-            double g = color.G / 255.0;
-            double b = color.B / 255.0;
-            double max = Math.Max(r, Math.Max(g, b));
-            double min = Math.Min(r, Math.Min(g, b));
-            double delta = max - min;
-            H = Hue.FromRgb(r, g, b, max, delta);
-            S = max > 0.0 ? delta / max : 0.0;
+            H = Hue.FromRgb(color, out double max, out double min);
+            S = max > 0.0 ? (max - min) / max : 0.0;
             V = max;
         }
 
@@ -111,8 +94,14 @@ namespace ColorMine.ColorSpaces
 
     internal static class Hue
     {
-        public static double FromRgb(double r, double g, double b, double max, double delta)
+        public static double FromRgb(IRgb color, out double max, out double min)
         {
+            double r = color.R / 255.0;
+            double g = color.G / 255.0;
+            double b = color.B / 255.0;
+            max = Math.Max(r, Math.Max(g, b));
+            min = Math.Min(r, Math.Min(g, b));
+            double delta = max - min;
             if (delta <= 0.0)
             {
                 return 0.0;
