@@ -244,7 +244,7 @@ namespace HSPI_ImperiHome
             foreach (string key in postData.AllKeys)
             {
                 if (data != "") data += "&";
-                data += key + "=" + postData[key];
+                data += key + "=" + HttpUtility.UrlEncode(postData[key]);
             }
 
             multiRet.DataOut = System.Text.Encoding.UTF8.GetBytes(data);

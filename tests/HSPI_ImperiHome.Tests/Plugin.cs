@@ -27,6 +27,8 @@ namespace HSPI_ImperiHome.Tests
         public int IssPort { get; }
         public HomeSeerHost HS { get; }
         public ImperiHomeApp App => ImperiHomeApp.GetInstance();
+        // The plug-in object HomeSeer was handed, for the calls HomeSeer's event pages make (Action*)
+        public HSPI Hspi => (HSPI)typeof(HomeSeerHost).GetField("m_plugin", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(HS);
 
         public Plugin(string instance = "", string dir = null, string ini = "")
         {
