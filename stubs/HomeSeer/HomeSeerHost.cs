@@ -437,15 +437,14 @@ namespace HomeSeerAPI
 
         public void Connect(string plugInName, string instance)
         {
-            Running = true;
             string error = m_plugin.InitIO("");
             if (!string.IsNullOrEmpty(error))
             {
                 WriteLog("Error", plugInName + " failed to start: " + error);
-                Running = false;
                 return;
             }
             StartWeb();
+            Running = true;
             if (WatchConsole)
             {
                 Console.CancelKeyPress += (sender, e) =>
