@@ -169,6 +169,7 @@ namespace HSPI_ImperiHome
 					m_hs.SaveINISetting(INI_SECTION_EVENTS, "events_enabled_by_default", m_eventsEnabledByDefault.ToString(), IniFile);
 					LoadFilteredEvents();
 					m_cache.UpdateEvents();
+					m_cache.UpdateRooms();
 				}
 			}
 		}
@@ -205,6 +206,7 @@ namespace HSPI_ImperiHome
 				m_hs.SaveINISetting(INI_SECTION_DEVICES, $"{type.ToString().ToLower()}_enabled_by_default", enabled.ToString(), IniFile);
 				LoadFilteredAutoGenDevices(type);
 				m_cache.UpdateAutoGenDevices();
+				m_cache.UpdateRooms();
 			}
 		}
 
@@ -1039,6 +1041,7 @@ namespace HSPI_ImperiHome
 				multiSwitch.DeleteFromIni();
 				m_multiSwitchs.Remove(multiSwitch);
 				m_cache.RemoveMultiSwitch(multiSwitch);
+				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find multi switch id=" + id);
 			}
@@ -1117,6 +1120,7 @@ namespace HSPI_ImperiHome
 				sensor.DeleteFromIni();
 				m_securityDevices.Remove(sensor);
 				m_cache.RemoveSecurityDevice(sensor);
+				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
 			}
@@ -1136,6 +1140,7 @@ namespace HSPI_ImperiHome
 					sensor.Room = string.Empty;
 				}
 				sensor.SaveToIni();
+				m_cache.RemoveSecurityDevice(sensor);
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
 			}		
@@ -1227,6 +1232,7 @@ namespace HSPI_ImperiHome
 				sensor.DeleteFromIni();
 				m_sensors.Remove(sensor);
 				m_cache.RemoveSensor(sensor);
+				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find sensor id=" + id);
 			}
@@ -1249,6 +1255,7 @@ namespace HSPI_ImperiHome
 					sensor.Room = string.Empty;
 				}
 				sensor.SaveToIni();
+				m_cache.RemoveSensor(sensor);
 			} else {
 				Logger.LogError("Can't find sensor id=" + id);
 			}		
@@ -1366,6 +1373,7 @@ namespace HSPI_ImperiHome
 				rgbLight.DeleteFromIni();
 				m_rgbLights.Remove(rgbLight);
 				m_cache.RemoveRGBLight(rgbLight);
+				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find RGB Light id=" + id);
 			}
@@ -1528,6 +1536,7 @@ namespace HSPI_ImperiHome
 				shutter.DeleteFromIni();
 				m_shutters.Remove(shutter);
 				m_cache.RemoveShutter(shutter);
+				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find Shutter id=" + id);
 			}
@@ -1627,6 +1636,7 @@ namespace HSPI_ImperiHome
 				camera.DeleteFromIni();
 				m_cameras.Remove(camera);
 				m_cache.RemoveCamera(camera);
+				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find camera id=" + id);
 			}
