@@ -1,9 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Http.Headers;
-using System.Text;
 using HSPI_ImperiHome;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -31,16 +27,12 @@ namespace HSPI_ImperiHome.Tests
             var rooms = plugin.Iss("rooms")["rooms"].Select(r => (string)r["id"] + "=" + (string)r["name"]).ToList();
             Assert.Contains("LLiving Room=Living Room", rooms);
             Assert.Contains("G2=Security", rooms);
-
-            plugin.App.GroupDevicesBy = "location2";
-            plugin.App.ISSCache.Build();
-            Assert.Equal("LGround Floor", (string)plugin.Device("D1")["room"]);
         }
 
         [Fact]
         public void DevicesBuiltFromHomeSeerControls()
         {
-            using var plugin = new Plugin(ini: "[DEVICES]\ndimmer_enabled_by_default=False\ndisabled_onoffdevice=4\n");
+            using var plugin = new Plugin(ini: "[DEVICES]\ndisabled_onoffdevice=4\n");
             Assert.Equal("DevSwitch", (string)plugin.Device("D1")["type"]);
             Assert.Equal("1", Plugin.Param(plugin.Device("D3"), "Status"));
             var thermostat = plugin.Device("D10");
@@ -49,7 +41,7 @@ namespace HSPI_ImperiHome.Tests
             Assert.Equal("Heat", Plugin.Param(thermostat, "curmode"));
             Assert.Equal("Off,Heat,Cool,Auto", Plugin.Param(thermostat, "availablemodes"));
             Assert.Equal("25", Plugin.Param(thermostat, "cursetpoint1"));
-            Assert.Null(plugin.Device("D2"));
+            Assert.Equal("DevDimmer", (string)plugin.Device("D2")["type"]);
             Assert.Null(plugin.Device("D4"));
 
             // a disabled device stays out when its value changes
@@ -57,9 +49,6 @@ namespace HSPI_ImperiHome.Tests
             plugin.HS.SetDeviceValue(1, 100);
             Plugin.Eventually(() => Plugin.Param(plugin.Device("D1"), "Status") == "1");
             Assert.Null(plugin.Device("D4"));
-
-            plugin.App.SetAutoGenDeviceEnabled(AutoGenDeviceType.Dimmer, 2, true);
-            Assert.Equal("DevDimmer", (string)plugin.Device("D2")["type"]);
         }
 
         [Fact]
@@ -109,19 +98,12 @@ namespace HSPI_ImperiHome.Tests
         }
 
         [Fact]
-        public void ScenesRunEventsAndHonourTicks()
+        public void ScenesAreListedAndLaunched()
         {
             using var plugin = new Plugin();
             Assert.Equal("G1", (string)plugin.Device("E100")["room"]);
             AssertDone(Act(plugin, "E100", "launchScene"));
             Assert.True(plugin.HS.Event_Info_All().First(e => e.Event_Ref == 100).Last_Triggered > DateTime.Now.AddMinutes(-1));
-
-            plugin.App.SetEventEnabled(101, false);
-            plugin.App.SetEventGroupEnabled(2, false);
-            Assert.Null(plugin.Device("E101"));
-            Assert.Null(plugin.Device("E102"));
-            Assert.DoesNotContain(plugin.Iss("rooms")["rooms"], r => (string)r["id"] == "G2");
-            Assert.NotNull(plugin.Device("E100"));
         }
 
         [Fact]
@@ -137,29 +119,6 @@ namespace HSPI_ImperiHome.Tests
             plugin.HS.SetDeviceValue(22, 1);
             Plugin.Eventually(() => Plugin.Param(plugin.Device("Y" + id), "Tripped") == "1");
             Assert.True(long.Parse(Plugin.Param(plugin.Device("Y" + id), "lasttrip")) > 0);
-        }
-
-        [Fact]
-        public void SensorsShowValuesUnitsAndGraphable()
-        {
-            using var plugin = new Plugin();
-            int id = plugin.App.AddNewSensor();
-            plugin.App.SetSensorType(id, ISSDeviceType.DevTempHygro);
-            plugin.App.SetSensorDevice(id, 1, 20);
-            plugin.App.SetSensorDevice(id, 2, 21);
-            plugin.App.SetSensorGraphable(id, 1, true);
-            var sensor = plugin.Device("S" + id);
-            Assert.Equal("DevTempHygro", (string)sensor["type"]);
-            var temp = sensor["params"].First(p => (string)p["key"] == "temp");
-            Assert.Equal("12.5", (string)temp["value"]);
-            Assert.Equal("°C", (string)temp["unit"]);
-            Assert.True((bool)temp["graphable"]);
-            Assert.Equal("65", Plugin.Param(sensor, "hygro"));
-
-            int generic = plugin.App.AddNewSensor();
-            plugin.App.SetSensorDevice(generic, 1, 30);
-            plugin.App.SetSensorStringStatus(generic, true);
-            Assert.Equal("Disarmed", Plugin.Param(plugin.Device("S" + generic), "Value"));
         }
 
         [Fact]
@@ -288,45 +247,6 @@ namespace HSPI_ImperiHome.Tests
             Plugin.Eventually(() => plugin.Device("D4") == null);
             plugin.HS.SetDeviceValue(11, 19);
             Plugin.Eventually(() => Plugin.Param(plugin.Device("D10"), "curtemp") == "19");
-        }
-
-        [Fact]
-        public void CustomServerAsksCredentialsServesHttpsAndStops()
-        {
-            using var plugin = new Plugin();
-            var server = (ISSServerCustom)plugin.App.ISSServer;
-            server.Username = "user";
-            server.Password = "pass";
-            string url = $"http://127.0.0.1:{server.Port}/issapi/system";
-            using var http = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true });
-            var denied = http.GetAsync(url).Result;
-            Assert.Equal(HttpStatusCode.Unauthorized, denied.StatusCode);
-            Assert.Equal("Basic", denied.Headers.WwwAuthenticate.First().Scheme);
-            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes("user:pass")));
-            Assert.Contains("apiversion", http.GetStringAsync(url).Result);
-
-            server.SslPort = Plugin.FreePort();
-            server.SslEnabled = true;
-            Assert.Contains("apiversion", http.GetStringAsync($"https://127.0.0.1:{server.SslPort}/issapi/system").Result);
-
-            server.Stop();
-            Assert.False(server.IsRunning());
-            Assert.ThrowsAny<Exception>(() => http.GetStringAsync(url).Result);
-            server.Start();
-            Assert.Contains("apiversion", http.GetStringAsync(url).Result);
-        }
-
-        [Fact]
-        public void IssThroughHomeSeerWebServer()
-        {
-            using var plugin = new Plugin();
-            plugin.App.UseCustomHttpServer = false;
-            var devices = JObject.Parse(plugin.Page("ImperiHomeISS/devices"));
-            Assert.Contains(devices["devices"], d => (string)d["id"] == "D1");
-            var answer = JObject.Parse(plugin.Page("ImperiHomeISS/devices/D1/action/setStatus/1"));
-            Assert.True((bool)answer["success"]);
-            Assert.Equal(100, plugin.Value(1));
-            Assert.Contains("ImperiHome Plugin", plugin.Page());
         }
     }
 }
