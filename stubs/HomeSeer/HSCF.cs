@@ -21,16 +21,12 @@ namespace HSCF.Communication.Scs.Communication
 
 namespace HSCF.Communication.Scs.Communication.EndPoints.Tcp
 {
+    // HomeSeer's address; the stand-in runs in the plug-in's own process
     public class ScsTcpEndPoint
     {
         public ScsTcpEndPoint(string ipAddress, int port)
         {
-            IpAddress = ipAddress;
-            Port = port;
         }
-
-        public string IpAddress { get; }
-        public int Port { get; }
     }
 }
 
