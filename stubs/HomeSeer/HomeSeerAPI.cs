@@ -1,6 +1,7 @@
 // Plain stand-in for HomeSeer HS3's plug-in API (HomeSeerAPI), not HomeSeer's library: only what the plug-in calls.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -57,6 +58,11 @@ namespace HomeSeerAPI
         void HSEvent(Enums.HSEvent eventType, object[] parms);
         void SpeakIn(int device, string text, bool wait, string host);
         bool HandleAction(strTrigActInfo actInfo);
+        string get_ActionName(int actionNumber);
+        string ActionBuildUI(string sUnique, strTrigActInfo actInfo);
+        bool ActionConfigured(strTrigActInfo actInfo);
+        string ActionFormatUI(strTrigActInfo actInfo);
+        strMultiReturn ActionProcessPostUI(NameValueCollection postData, strTrigActInfo actInfo);
 
         public enum enumInterfaceStatus
         {

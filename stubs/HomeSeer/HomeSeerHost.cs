@@ -1,15 +1,18 @@
-// Plain in-process stand-in for HomeSeer HS3 (the host program), not HomeSeer: the house from a JSON file, INI files in Config/, controls, events and a small web front.
+// Plain in-process stand-in for HomeSeer HS3 (the host program), not HomeSeer: the house from a JSON file, INI files in Config/, controls, events, a small web front and the part of the event editor a plug-in action needs.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Web;
 using static HomeSeerAPI.CAPI;
 using Newtonsoft.Json;
 using Scheduler.Classes;
+using Scheduler.PageBuilderAndMenu;
 
 namespace HomeSeerAPI
 {
@@ -27,6 +30,8 @@ namespace HomeSeerAPI
         private readonly HashSet<Enums.HSEvent> m_callbacks = new HashSet<Enums.HSEvent>();
         private readonly Dictionary<string, string> m_pages = new Dictionary<string, string>();
         private HttpListener m_web;
+        private int m_lastActionUid;
+        private int m_openEvent;
 
         // Tests run the plug-in without a console to read
         public static bool WatchConsole { get; set; } = true;
@@ -59,6 +64,10 @@ namespace HomeSeerAPI
                 houseFile = Path.Combine(AppContext.BaseDirectory, "house.json");
             }
             m_house = JsonConvert.DeserializeObject<House>(File.ReadAllText(houseFile));
+            foreach (var ev in m_house.Events)
+            {
+                ev.Uids.AddRange(ev.Actions.Select(a => ++m_lastActionUid));
+            }
             if (GetINISetting("Settings", "gWebSvrPort", "", "settings.ini") == "")
             {
                 SaveINISetting("Settings", "gWebSvrPort", "8000", "settings.ini");
@@ -90,6 +99,9 @@ namespace HomeSeerAPI
             // each action is the data a plug-in action saved (its ActionProcessPostUI DataOut)
             [JsonProperty("actions")]
             public List<string> Actions = new List<string>();
+            // the UID HomeSeer gives each of those actions
+            [JsonIgnore]
+            public List<int> Uids = new List<int>();
 
             public strEventData Data => new strEventData { Event_Ref = Ref, Event_Name = Name, GroupID = Group, Last_Triggered = LastTriggered };
         }
@@ -386,7 +398,7 @@ namespace HomeSeerAPI
             WriteLog("Event", "Running event " + ev.Name);
             for (int i = 0; i < ev.Actions.Count; i++)
             {
-                m_plugin.HandleAction(new IPlugInAPI.strTrigActInfo { UID = i + 1, evRef = evRef, DataIn = Encoding.UTF8.GetBytes(ev.Actions[i]) });
+                m_plugin.HandleAction(ActionInfo(ev, i));
             }
             return true;
         }
@@ -429,6 +441,103 @@ namespace HomeSeerAPI
                 Log.Add(type + ": " + message);
             }
             Console.WriteLine("{0:HH:mm:ss} {1}: {2}", DateTime.Now, type, message);
+        }
+
+        #endregion
+
+        #region Event editor
+
+        private static IPlugInAPI.strTrigActInfo ActionInfo(HouseEvent ev, int i)
+        {
+            return new IPlugInAPI.strTrigActInfo { UID = ev.Uids[i], evRef = ev.Ref, DataIn = ev.Actions[i] == null ? null : Encoding.UTF8.GetBytes(ev.Actions[i]) };
+        }
+
+        // An action shows what it does once it is configured, else (or while it is edited) its controls
+        private string ActionBlock(HouseEvent ev, int i, bool editing)
+        {
+            var info = ActionInfo(ev, i);
+            bool configured = m_plugin.ActionConfigured(info);
+            if (configured && !editing)
+            {
+                return m_plugin.ActionFormatUI(info) + $" <a href='/Events?ref={ev.Ref}&edit={ev.Uids[i]}'>Edit</a>";
+            }
+            return (configured ? "" : "<i>Not configured</i><br>") + m_plugin.ActionBuildUI("", info);
+        }
+
+        // GET /Events lists the events; ?ref=N opens one (kept open for the action posts), &add=1 adds an action of
+        // the plug-in, &remove=UID removes one, &edit=UID shows its controls again
+        private string EventsPage(NameValueCollection query, HttpListenerResponse response)
+        {
+            HouseEvent ev;
+            lock (m_lock)
+            {
+                ev = m_house.Events.Find(e => e.Ref.ToString() == query["ref"]);
+            }
+            if (ev != null && (query["add"] != null || query["remove"] != null))
+            {
+                int i = ev.Uids.FindIndex(uid => uid.ToString() == query["remove"]);
+                if (query["add"] != null)
+                {
+                    ev.Actions.Add(null);
+                    ev.Uids.Add(Interlocked.Increment(ref m_lastActionUid));
+                }
+                else if (i >= 0)
+                {
+                    ev.Actions.RemoveAt(i);
+                    ev.Uids.RemoveAt(i);
+                }
+                response.Redirect("/Events?ref=" + ev.Ref);
+                return "";
+            }
+            var body = new StringBuilder();
+            foreach (var group in Event_Group_Info_All())
+            {
+                body.Append($"<h3>{WebUtility.HtmlEncode(group.GroupName)}</h3>");
+                foreach (var e in Event_Info_Group(group.GroupID))
+                {
+                    body.Append($"<p><a href='/Events?ref={e.Event_Ref}'>{WebUtility.HtmlEncode(e.Event_Name)}</a></p>");
+                }
+            }
+            if (ev != null)
+            {
+                m_openEvent = ev.Ref;
+                body.Append($"<h3>Event: {WebUtility.HtmlEncode(ev.Name)}</h3>");
+                for (int i = 0; i < ev.Actions.Count; i++)
+                {
+                    body.Append($"<fieldset><legend>{WebUtility.HtmlEncode(m_plugin.get_ActionName(1))} <a href='/Events?ref={ev.Ref}&remove={ev.Uids[i]}'>Remove</a></legend>")
+                        .Append($"<div id='action_{ev.Uids[i]}'>{ActionBlock(ev, i, query["edit"] == ev.Uids[i].ToString())}</div></fieldset>");
+                }
+                body.Append($"<p><a href='/Events?ref={ev.Ref}&add=1'>Add {WebUtility.HtmlEncode(m_plugin.get_ActionName(1))}</a></p>");
+            }
+            var page = new clsPageBuilder("Events");
+            page.AddHeader(GetPageHeader("Events", "Events", "", "", false, false));
+            page.AddBody(body.ToString());
+            page.AddFooter(GetPageFooter());
+            return page.BuildPage();
+        }
+
+        // A control of an action posts "name=value" to Events: the action of the open event whose controls carry
+        // that name (it ends with the action's UID) gets its saved fields with that one changed
+        private string EventsPost(string data)
+        {
+            var page = new clsPageBuilder("Events");
+            var posted = HttpUtility.ParseQueryString(data);
+            string name = posted.AllKeys.FirstOrDefault() ?? "";
+            HouseEvent ev;
+            lock (m_lock)
+            {
+                ev = m_house.Events.Find(e => e.Ref == m_openEvent);
+            }
+            int i = ev == null ? -1 : Enumerable.Range(0, ev.Uids.Count).Where(k => name.EndsWith(ev.Uids[k].ToString()))
+                .OrderByDescending(k => ev.Uids[k].ToString().Length).DefaultIfEmpty(-1).First();
+            if (i >= 0)
+            {
+                var fields = HttpUtility.ParseQueryString(ev.Actions[i] ?? "");
+                fields[name] = posted[name];
+                ev.Actions[i] = Encoding.UTF8.GetString(m_plugin.ActionProcessPostUI(fields, ActionInfo(ev, i)).DataOut);
+                page.divToUpdate.Add("action_" + ev.Uids[i], ActionBlock(ev, i, true));
+            }
+            return page.postBackProc("Events", data, "admin", 2);
         }
 
         #endregion
@@ -554,8 +663,13 @@ namespace HomeSeerAPI
             {
                 answer = GetPageHeader("", "HomeSeer (stand-in)", "", "", false, false)
                     + string.Concat(Links.Select(l => l.link.StartsWith("http") ? l.link : "/" + l.link + (string.IsNullOrEmpty(l.plugInInstance) ? "" : ":" + l.plugInInstance))
-                        .Distinct().Select(link => $"<p><a href='{link}'>{WebUtility.HtmlEncode(link)}</a></p>"))
+                        .Distinct().Append("/Events").Select(link => $"<p><a href='{link}'>{WebUtility.HtmlEncode(link)}</a></p>"))
                     + GetPageFooter();
+            }
+            else if (first == "Events")
+            {
+                answer = context.Request.HttpMethod == "POST" ? EventsPost(new StreamReader(context.Request.InputStream).ReadToEnd())
+                    : EventsPage(context.Request.QueryString, context.Response);
             }
             else if (pageName == null)
             {
