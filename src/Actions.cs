@@ -355,6 +355,7 @@ namespace HSPI_ImperiHome
                         {
                             device.ViewCamera(cameraId);
                         }
+                        ret = true;
                     }
                 }
             }

@@ -1070,6 +1070,7 @@ namespace HSPI_ImperiHome
 
             foreach (Shutter shu in m_objApp.Shutters)
             {
+                strSB.AppendLine("<tr>");
                 strSB.AppendLine("<td class='tablecell' align='left'>");
 
                 if (m_editId == shu.Id)

@@ -240,7 +240,9 @@ namespace HSPI_ImperiHome.Tests
             Listed(plugin, "H" + id, "Blind", "Lounge");
             Assert.Equal(new[] { "76", "1" }, Params(plugin.Device("H" + id), "Level", "stopable"));
             Assert.Equal(new[] { "50", "100", "0", "255", "1" }, Ini(plugin, "SHUTTERS", id, "dvref", "open", "close", "stop", "setlevel"));
-            Assert.Contains("Set Level:&nbsp&nbsp&nbspRange [1, 99]", Set(plugin, $"shu_{id}_edit", "Edit", "shutters"));
+            string tab = Set(plugin, $"shu_{id}_edit", "Edit", "shutters");
+            Assert.Contains("Set Level:&nbsp&nbsp&nbspRange [1, 99]", tab);
+            Assert.Equal(tab.Split("<tr").Length, tab.Split("</tr>").Length);
             Deleted(plugin, "shutters", "shu", id, "delete", "SHUTTERS", "H" + id, "Lounge");
         }
 

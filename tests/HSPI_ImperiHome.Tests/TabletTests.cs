@@ -115,7 +115,7 @@ namespace HSPI_ImperiHome.Tests
                 Assert.True(hspi.ActionConfigured(info), type);
                 Assert.Contains("Device = Kitchen", hspi.ActionFormatUI(info));
                 Assert.Contains(format, hspi.ActionFormatUI(info));
-                hspi.HandleAction(info);
+                Assert.True(hspi.HandleAction(info), type);
                 Assert.EndsWith("-> " + heard + Environment.NewLine, kitchen.Heard);
             }
 
@@ -175,7 +175,7 @@ namespace HSPI_ImperiHome.Tests
             Assert.False(hspi.ActionConfigured(Posted(hspi, "actiontype_7=Wake Up", "deviceid_7=-1")));
             Assert.False(hspi.ActionConfigured(Posted(hspi, "actiontype_7=Speak", "deviceid_7=1", "tts_7=")));
             Assert.False(hspi.ActionConfigured(Posted(hspi, "actiontype_7=View Camera", "deviceid_7=1", "cameraid_7=-1")));
-            hspi.HandleAction(Posted(hspi, "actiontype_7=Wake Up", "deviceid_7=-1"));
+            Assert.False(hspi.HandleAction(Posted(hspi, "actiontype_7=Wake Up", "deviceid_7=-1")));
             Assert.Equal("", kitchen.Heard);
 
             kitchen.Dispose();
