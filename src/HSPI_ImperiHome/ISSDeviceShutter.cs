@@ -38,7 +38,7 @@ namespace HSPI_ImperiHome
 
                     int level = -1;
 
-                    if (shu.CtrlSetLevel != -9999.999)
+                    if (shu.CtrlSetLevel != Shutter.UNKNOWN_CTRL)
                     {
                         CAPI.CAPIControl[] controls = hs.CAPIGetControlEx(shu.DvRef, true);
                         CAPI.CAPIControl cSetLevel = Array.Find(controls, c => (c.Range != null) && (c.Range.RangeStart == shu.CtrlSetLevel));
@@ -55,7 +55,7 @@ namespace HSPI_ImperiHome
                     }
 
                     issDev.@params.Add(new ISSParamObject { key = "Level", value = level.ToString(CultureInfo.InvariantCulture) }); 
-                    issDev.@params.Add(new ISSParamObject { key = "stopable", value = ((shu.CtrlStop != -9999.999)?"1":"0") }); 
+                    issDev.@params.Add(new ISSParamObject { key = "stopable", value = ((shu.CtrlStop != Shutter.UNKNOWN_CTRL)?"1":"0") }); 
                 }
 
             }
@@ -80,11 +80,11 @@ namespace HSPI_ImperiHome
 
             CAPI.CAPIControl c = null;
 
-            if (level == 100 && Data.CtrlOpen != -9999.999)
+            if (level == 100 && Data.CtrlOpen != Shutter.UNKNOWN_CTRL)
                 c = Array.Find(allControls, ctrl => ctrl.ControlValue == Data.CtrlOpen);
-            else if (level == 0 && Data.CtrlClose != -9999.999)
+            else if (level == 0 && Data.CtrlClose != Shutter.UNKNOWN_CTRL)
                 c = Array.Find(allControls, ctrl => ctrl.ControlValue == Data.CtrlClose);
-            else if (Data.CtrlSetLevel != -9999.999)
+            else if (Data.CtrlSetLevel != Shutter.UNKNOWN_CTRL)
             { 
                 c = Array.Find(allControls, ctrl => (ctrl.Range != null) && (ctrl.Range.RangeStart == Data.CtrlSetLevel));
                 int val = Util.PercentToCustomScaleValue((int)level, (int)c.Range.RangeStart, (int)c.Range.RangeEnd);

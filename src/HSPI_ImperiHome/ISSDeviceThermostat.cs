@@ -67,7 +67,7 @@ namespace HSPI_ImperiHome
 
                             if (cdtInfo.Device_API == DeviceTypeInfo_m.DeviceTypeInfo.eDeviceAPI.Thermostat)
                             {
-                                if (cdtInfo.Device_Type == 2 && cdtInfo.Device_SubType != 5 && issDev.TempDevice == null)//temp reg should be child 0
+                                if (cdtInfo.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Temperature && cdtInfo.Device_SubType != 5 && issDev.TempDevice == null)//temp reg should be child 0
                                 {
                                     string temp_unit = app.GetTempUnit(cdevice);
                                     issDev.@params.Add(new ISSParamObject { key = "curtemp", value = cdev_value.ToString(CultureInfo.InvariantCulture), unit = temp_unit });
@@ -75,7 +75,7 @@ namespace HSPI_ImperiHome
 
                                     temp = cdev_value;
                                 }
-                                else if (cdtInfo.Device_Type == 6)
+                                else if (cdtInfo.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Setpoint)
                                 {
                                     if (issDev.SetPointDevice == null)//set point should be child 1
                                     {
@@ -98,7 +98,7 @@ namespace HSPI_ImperiHome
                                         setpoint1 = cdev_value;
                                     }
                                 }
-                                else if (cdtInfo.Device_Type == 3 && issDev.ModeDevice == null)
+                                else if (cdtInfo.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Mode_Set && issDev.ModeDevice == null)
                                 {
                                     //add the mode
                                     int curmodedevref = cdevice.get_Ref(hs);
@@ -115,7 +115,7 @@ namespace HSPI_ImperiHome
                                     issDev.@params.Add(new ISSParamObject { key = "availablemodes", value = avail_modes });
                                     issDev.ModeDevice = cdevice;
                                 }
-                                else if (cdtInfo.Device_Type == 4 && issDev.FanModeDevice == null)
+                                else if (cdtInfo.Device_Type == (int)DeviceTypeInfo_m.DeviceTypeInfo.eDeviceType_Thermostat.Fan_Mode_Set && issDev.FanModeDevice == null)
                                 {
                                     //add the fan mode
                                     int curfanmodedevref = cdevice.get_Ref(hs);

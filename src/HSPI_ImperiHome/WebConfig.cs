@@ -1092,13 +1092,13 @@ namespace HSPI_ImperiHome
 
                 strSB.AppendLine("<td class='tablecell' align='left'>");
                 var droplistControlOpen = new clsJQuery.jqDropList("shu_" + shu.Id + "_ctrlopen", PageName, false);
-                droplistControlOpen.AddItem("(Select A Control)", (-9999.999).ToString(), false);
+                droplistControlOpen.AddItem("(Select A Control)", Shutter.UNKNOWN_CTRL.ToString(), false);
                 var droplistControlClose = new clsJQuery.jqDropList("shu_" + shu.Id + "_ctrlclose", PageName, false);
-                droplistControlClose.AddItem("(Select A Control)", (-9999.999).ToString(), false);
+                droplistControlClose.AddItem("(Select A Control)", Shutter.UNKNOWN_CTRL.ToString(), false);
                 var droplistControlStop = new clsJQuery.jqDropList("shu_" + shu.Id + "_ctrlstop", PageName, false);
-                droplistControlStop.AddItem("(Select A Control)", (-9999.999).ToString(), false);
+                droplistControlStop.AddItem("(Select A Control)", Shutter.UNKNOWN_CTRL.ToString(), false);
                 var droplistSetLevel = new clsJQuery.jqDropList("shu_" + shu.Id + "_ctrlsetlevel", PageName, false);
-                droplistSetLevel.AddItem("(Select A Range)", (-9999.999).ToString(), false);
+                droplistSetLevel.AddItem("(Select A Range)", Shutter.UNKNOWN_CTRL.ToString(), false);
                 var strControlOpen = "";
                 var strControlClose = "";
                 var strControlStop = "";
@@ -1280,10 +1280,10 @@ namespace HSPI_ImperiHome
                 strSB.AppendLine("<td class='tablecell' align='left'>");
                 var droplistControlOn = new clsJQuery.jqDropList("rgb_" + rgb.Id + "_ctrlon", PageName, false);
                 droplistControlOn.enabled = m_editId == rgb.Id;
-                droplistControlOn.AddItem("(Select A Control)", (-9999.999).ToString(), false);
+                droplistControlOn.AddItem("(Select A Control)", RGBLight.UNKNOWN_CTRL.ToString(), false);
                 var droplistControlOff = new clsJQuery.jqDropList("rgb_" + rgb.Id + "_ctrloff", PageName, false);
                 droplistControlOff.enabled = m_editId == rgb.Id;
-                droplistControlOff.AddItem("(Select A Control)", (-9999.999).ToString(), false);
+                droplistControlOff.AddItem("(Select A Control)", RGBLight.UNKNOWN_CTRL.ToString(), false);
                 var controls = hs.CAPIGetControlEx(rgb.OnOffDvRef, false);
                 foreach (var control in controls)
                 {
