@@ -150,7 +150,7 @@ namespace HSPI_ImperiHome
                 }
                 else
                 {
-                    var cameraIdTextBox = new clsJQuery.jqTextBox("cameraid_" + uid, "text", cameraId.ToString(), m_pageName, 15, true);
+                    var cameraIdTextBox = new clsJQuery.jqTextBox("cameraid_" + uid, "text", cameraId, m_pageName, 15, true);
                     stb.Append("<br>Camera ID:");
                     stb.Append(cameraIdTextBox.Build());
                 }

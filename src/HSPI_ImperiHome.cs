@@ -297,7 +297,7 @@ namespace HSPI_ImperiHome
     static public int PercentToCustomScaleValue(int pctValue, int scaleStart, int scaleEnd)
     {
       if (scaleEnd > scaleStart)
-        return Convert.ToInt32(Math.Round((double)scaleStart + pctValue * (scaleEnd - scaleStart) / 100d));
+        return Convert.ToInt32(Math.Round(scaleStart + pctValue * (scaleEnd - scaleStart) / 100d));
       else
         return pctValue;
     }
@@ -313,7 +313,7 @@ namespace HSPI_ImperiHome
     static public int HexToCustomScaleValue(string hex, int scaleStart, int scaleEnd)
     {
       if (scaleEnd > scaleStart)
-        return Convert.ToInt32(Math.Round((double)scaleStart + Convert.ToInt32(hex, 16) * (scaleEnd - scaleStart) / 255d));
+        return Convert.ToInt32(Math.Round(scaleStart + Convert.ToInt32(hex, 16) * (scaleEnd - scaleStart) / 255d));
       else
         return 0;
     }

@@ -75,7 +75,7 @@ namespace HSPI_ImperiHome
         {
             try
             {
-                MethodInfo theMethod = (MethodInfo)this.GetType().GetMethod(procName);
+                MethodInfo theMethod = this.GetType().GetMethod(procName);
                 if (theMethod == null)
                 {
                     Logger.LogError("Method " + procName + " does not exist in this plugin.");
@@ -94,7 +94,7 @@ namespace HSPI_ImperiHome
         {
             try
             {
-                PropertyInfo theProperty = (PropertyInfo)this.GetType().GetProperty(procName);
+                PropertyInfo theProperty = this.GetType().GetProperty(procName);
                 if (theProperty == null)
                 {
                     Logger.LogError("Property " + procName + " does not exist in this plugin.");
@@ -113,7 +113,7 @@ namespace HSPI_ImperiHome
         {
             try
             {
-                PropertyInfo theProperty = (PropertyInfo)this.GetType().GetProperty(procName);
+                PropertyInfo theProperty = this.GetType().GetProperty(procName);
                 if (theProperty == null)
                 {
                     Logger.LogError("Property " + procName + " does not exist in this plugin.");

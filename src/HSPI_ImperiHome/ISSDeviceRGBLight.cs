@@ -43,7 +43,7 @@ namespace HSPI_ImperiHome
                     {
                         double dimValue = dim.get_devValue(null);
 
-                        HomeSeerAPI.CAPI.CAPIControl controlDim = Array.Find(app.HS.CAPIGetControlEx((int)rgb.DimDvRef, true), c => (c.Range != null));
+                        HomeSeerAPI.CAPI.CAPIControl controlDim = Array.Find(app.HS.CAPIGetControlEx(rgb.DimDvRef, true), c => (c.Range != null));
                         if ((controlDim != null) && (dimValue >= controlDim.Range.RangeStart) && (dimValue <= controlDim.Range.RangeEnd))
                         {
                             dimValue = Util.ScaleValue(dimValue, controlDim.Range.RangeStart, controlDim.Range.RangeEnd, 0, 100);
@@ -141,7 +141,7 @@ namespace HSPI_ImperiHome
                     if (colorPicker != null)
                     {
                         double colorCode = colorPicker.get_devValue(null);
-                        HomeSeerAPI.CAPI.CAPIControl controlCode = Array.Find(app.HS.CAPIGetControlEx((int)rgb.DvRefColorX, true), c => (c.Range != null));
+                        HomeSeerAPI.CAPI.CAPIControl controlCode = Array.Find(app.HS.CAPIGetControlEx(rgb.DvRefColorX, true), c => (c.Range != null));
                         if ((controlCode != null) && (colorCode >= controlCode.Range.RangeStart) && (colorCode <= controlCode.Range.RangeEnd))
                         {
                             v0 = Util.ScaleValue(colorCode, controlCode.Range.RangeStart, controlCode.Range.RangeEnd, n0, r0);
@@ -151,7 +151,7 @@ namespace HSPI_ImperiHome
                     if (colorY != null)
                     {
                         double colorCode = colorY.get_devValue(null);
-                        HomeSeerAPI.CAPI.CAPIControl controlCode = Array.Find(app.HS.CAPIGetControlEx((int)rgb.DvRefColorY, true), c => (c.Range != null));
+                        HomeSeerAPI.CAPI.CAPIControl controlCode = Array.Find(app.HS.CAPIGetControlEx(rgb.DvRefColorY, true), c => (c.Range != null));
                         if ((controlCode != null) && (colorCode >= controlCode.Range.RangeStart) && (colorCode <= controlCode.Range.RangeEnd))
                         {
                             v1 = Util.ScaleValue(colorCode, controlCode.Range.RangeStart, controlCode.Range.RangeEnd, n1, r1);
@@ -161,7 +161,7 @@ namespace HSPI_ImperiHome
                     if (colorZ != null)
                     {
                         double colorCode = colorZ.get_devValue(null);
-                        HomeSeerAPI.CAPI.CAPIControl controlCode = Array.Find(app.HS.CAPIGetControlEx((int)rgb.DvRefColorZ, true), c => (c.Range != null));
+                        HomeSeerAPI.CAPI.CAPIControl controlCode = Array.Find(app.HS.CAPIGetControlEx(rgb.DvRefColorZ, true), c => (c.Range != null));
                         if ((controlCode != null) && (colorCode >= controlCode.Range.RangeStart) && (colorCode <= controlCode.Range.RangeEnd))
                         {
                             v2 = Util.ScaleValue(colorCode, controlCode.Range.RangeStart, controlCode.Range.RangeEnd, n2, r2);
@@ -386,10 +386,10 @@ namespace HSPI_ImperiHome
 
             ImperiHomeApp app = ImperiHomeApp.GetInstance();
             HomeSeerAPI.IHSApplication hs = app.HS;
-            int devRef = (int)Device.get_Ref(null);
+            int devRef = Device.get_Ref(null);
             double ctrlValue = on ? Data.CtrlOn : Data.CtrlOff;
 
-            HomeSeerAPI.CAPI.CAPIControl capiCtrl = Array.Find(app.HS.CAPIGetControlEx((int)devRef, false), c => (c.ControlValue == ctrlValue));
+            HomeSeerAPI.CAPI.CAPIControl capiCtrl = Array.Find(app.HS.CAPIGetControlEx(devRef, false), c => (c.ControlValue == ctrlValue));
             if (capiCtrl != null)
             {
                 if (hs.CAPIControlHandler(capiCtrl) != HomeSeerAPI.CAPI.CAPIControlResponse.All_Success)
@@ -430,9 +430,9 @@ namespace HSPI_ImperiHome
 
             ImperiHomeApp app = ImperiHomeApp.GetInstance();
             HomeSeerAPI.IHSApplication hs = app.HS;
-            int devRef = (int)DimDev.get_Ref(null);
+            int devRef = DimDev.get_Ref(null);
 
-            HomeSeerAPI.CAPI.CAPIControl capiCtrl = Array.Find(app.HS.CAPIGetControlEx((int)devRef, true), c => (c.Range != null));
+            HomeSeerAPI.CAPI.CAPIControl capiCtrl = Array.Find(app.HS.CAPIGetControlEx(devRef, true), c => (c.Range != null));
             if (capiCtrl != null)
             {
                 capiCtrl.ControlValue = (int)Util.ScaleValue(level, 0, 100, capiCtrl.Range.RangeStart, capiCtrl.Range.RangeEnd);

@@ -779,11 +779,11 @@ namespace HSPI_ImperiHome
                 if (m_editId == sen.Id)
                 {
                     var droplistType = new clsJQuery.jqDropList("sen_" + sen.Id + "_type", PageName, false);
-                    foreach (var curType in Enum.GetValues(typeof(ISSDeviceType)))
+                    foreach (ISSDeviceType curType in Enum.GetValues(typeof(ISSDeviceType)))
                     {
-                        if (Sensor.IsSensor((ISSDeviceType)curType))
+                        if (Sensor.IsSensor(curType))
                         {
-                            droplistType.AddItem(ISSDeviceObject.GetDeviceTypeDescription((ISSDeviceType)curType), curType.ToString(), ((ISSDeviceType)curType) == sen.Type);
+                            droplistType.AddItem(ISSDeviceObject.GetDeviceTypeDescription(curType), curType.ToString(), curType == sen.Type);
                         }
                     }
                     droplistType.AddStyle("width: 200px");
