@@ -44,7 +44,7 @@ namespace HSPI_ImperiHome
         public string get_ActionName(int actionNumber)
         {
             ImperiHomeApp app = ImperiHomeApp.GetInstance();
-            string actionName = string.Format("{0}", "ImperiHome Action");
+            string actionName = "ImperiHome Action";
             if (app.Instance != "")
                 actionName += string.Format(" - {0}", app.Instance);
             return actionName;
@@ -226,9 +226,6 @@ namespace HSPI_ImperiHome
         public IPlugInAPI.strMultiReturn ActionProcessPostUI(NameValueCollection postData, IPlugInAPI.strTrigActInfo actInfo)
         {
             IPlugInAPI.strMultiReturn multiRet = new IPlugInAPI.strMultiReturn();
-
-            // unique id of this action 
-            string uid = actInfo.UID.ToString();
 
             multiRet.sResult = "";
             multiRet.DataOut = actInfo.DataIn;

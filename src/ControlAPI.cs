@@ -101,7 +101,6 @@ namespace HSPI_ImperiHome
 
         public void GotoDashboardPage(int pageIdx)
         {
-            var app = ImperiHomeApp.GetInstance().HS;
             string path = "/api/rest/dashboard/gotopage";
             string query = string.Format("pageIdx={0}", pageIdx);
             SendHttpRequest(path, query);
@@ -109,14 +108,12 @@ namespace HSPI_ImperiHome
 
         public void WakeUp()
         {
-            var app = ImperiHomeApp.GetInstance().HS;
             string path = "/api/rest/dashboard/wakeup";
             SendHttpRequest(path, "");
         }
 
         public void ViewCamera(string cameraId)
         {
-            var app = ImperiHomeApp.GetInstance().HS;
             string path = "/api/rest/camera/view";
             string query = string.Format("devid={0}", cameraId);
             SendHttpRequest(path, query);
@@ -126,7 +123,6 @@ namespace HSPI_ImperiHome
         {
             try
             {
-                var app = ImperiHomeApp.GetInstance().HS;
                 string path = "/api/rest/imperihome/about";
                 string response = SendHttpRequest(path, "");
                 if (!string.IsNullOrEmpty(response))
@@ -169,7 +165,6 @@ namespace HSPI_ImperiHome
 
             try
             {
-                var app = ImperiHomeApp.GetInstance().HS;
                 string path = "/api/rest/camera/list";
                 string response = SendHttpRequest(path, "");
                 if (!string.IsNullOrEmpty(response))

@@ -168,7 +168,6 @@ namespace HSPI_ImperiHome
     public string TriggerBuildUI(string sUnique, IPlugInAPI.strTrigActInfo trigInfo)
     {
       StringBuilder stb = new StringBuilder();
-      ImperiHomeApp app = ImperiHomeApp.GetInstance();
       string sid = trigInfo.UID.ToString() + sUnique;
       string dvf = "/Public/Nest/Triggers";
       if (trigInfo.DataIn != null)
@@ -191,7 +190,6 @@ namespace HSPI_ImperiHome
     public string TriggerFormatUI(IPlugInAPI.strTrigActInfo trigInfo)
     {
       if (trigInfo.DataIn == null) { return "Error, trigInfo.DataIn is null"; }
-      ImperiHomeApp app = ImperiHomeApp.GetInstance();
       string sid = trigInfo.UID.ToString();
       string dvf = "";
       NameValueCollection parts = System.Web.HttpUtility.ParseQueryString(System.Text.Encoding.ASCII.GetString(trigInfo.DataIn));

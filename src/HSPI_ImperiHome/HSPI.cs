@@ -81,8 +81,7 @@ namespace HSPI_ImperiHome
                     Logger.LogError("Method " + procName + " does not exist in this plugin.");
                     return null;
                 }
-                object retVal = theMethod.Invoke(this, parms);
-                return retVal;
+                return theMethod.Invoke(this, parms);
             }
             catch (Exception ex)
             {
@@ -100,8 +99,7 @@ namespace HSPI_ImperiHome
                     Logger.LogError("Property " + procName + " does not exist in this plugin.");
                     return null;
                 }
-                object retVal = theProperty.GetValue(this, null);
-                return retVal;
+                return theProperty.GetValue(this, null);
             }
             catch (Exception ex)
             {

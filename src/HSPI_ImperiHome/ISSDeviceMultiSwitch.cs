@@ -16,9 +16,6 @@ namespace HSPI_ImperiHome
                 var dev = (DeviceClass)hs.GetDeviceByRef(mul.DvRef);
                 if (dev != null)
                 {
-                    var val = dev.get_devValue(null);
-                    var sval = dev.get_devString(null);
-
                     newDevice = new ISSDeviceMultiSwitch();
                     newDevice.id = "M" + mul.Id;
                     newDevice.name = mul.Name;
@@ -39,8 +36,7 @@ namespace HSPI_ImperiHome
                             choices += ",";
                         choices += cc.Label;
                     }
-                    var status = hs.CAPIGetStatus(mul.DvRef);
-                    newDevice.@params.Add(new ISSParamObject() { key = "Value", value = status.Status });
+                    newDevice.@params.Add(new ISSParamObject() { key = "Value", value = hs.CAPIGetStatus(mul.DvRef).Status });
                     newDevice.@params.Add(new ISSParamObject() { key = "Choices", value = choices });
                 }
             }

@@ -26,7 +26,6 @@ namespace HSPI_ImperiHome
                 if (dev != null)
                 {
                     double value = dev.get_devValue(hs);
-                    string vStr = dev.get_devString(hs);
 
                     issDev = new ISSDeviceShutter();
                     issDev.id = "H" + shu.Id;
@@ -87,15 +86,12 @@ namespace HSPI_ImperiHome
             else if (Data.CtrlSetLevel != Shutter.UNKNOWN_CTRL)
             { 
                 c = Array.Find(allControls, ctrl => (ctrl.Range != null) && (ctrl.Range.RangeStart == Data.CtrlSetLevel));
-                int val = Util.PercentToCustomScaleValue((int)level, (int)c.Range.RangeStart, (int)c.Range.RangeEnd);
-                c.ControlValue = val;
+                c.ControlValue = Util.PercentToCustomScaleValue((int)level, (int)c.Range.RangeStart, (int)c.Range.RangeEnd);
             }
 
             if (c != null)
             {
-                CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(c);
-
-                if (resp != CAPI.CAPIControlResponse.All_Success)
+                if (hs.CAPIControlHandler(c) != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} level to {1}", devId, level) };
             
             }
@@ -117,9 +113,7 @@ namespace HSPI_ImperiHome
 
             if (c != null)
             {
-                CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(c);
-
-                if (resp != CAPI.CAPIControlResponse.All_Success)
+                if (hs.CAPIControlHandler(c) != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to stop device {0}", devId) };
             }
             else

@@ -33,7 +33,6 @@ namespace HSPI_ImperiHome
                 string room_name = app.GetDeviceGroup(dev);
                 string dev_name = dev.get_Name(hs);
                 int dev_ref = dev.get_Ref(hs);
-                double dev_value = dev.get_devValue(hs);
                 DeviceTypeInfo_m.DeviceTypeInfo dtInfo = dev.get_DeviceType_Get(hs);
                 HomeSeerAPI.Enums.eRelationship relation = dev.get_Relationship(hs);
                                 
@@ -63,7 +62,6 @@ namespace HSPI_ImperiHome
                             DeviceTypeInfo_m.DeviceTypeInfo cdtInfo = cdevice.get_DeviceType_Get(hs);
 
                             double cdev_value = cdevice.get_devValue(hs);
-                            string cdev_str_value = cdevice.get_devString(hs);
 
                             if (cdtInfo.Device_API == DeviceTypeInfo_m.DeviceTypeInfo.eDeviceAPI.Thermostat)
                             {
@@ -110,8 +108,7 @@ namespace HSPI_ImperiHome
                                             avail_modes += ",";
                                         avail_modes += cm.Label;
                                     }
-                                    CAPI.ICAPIStatus stat = hs.CAPIGetStatus(curmodedevref);
-                                    issDev.@params.Add(new ISSParamObject { key = "curmode", value = stat.Status });
+                                    issDev.@params.Add(new ISSParamObject { key = "curmode", value = hs.CAPIGetStatus(curmodedevref).Status });
                                     issDev.@params.Add(new ISSParamObject { key = "availablemodes", value = avail_modes });
                                     issDev.ModeDevice = cdevice;
                                 }
@@ -127,8 +124,7 @@ namespace HSPI_ImperiHome
                                             avail_modes += ",";
                                         avail_modes += cm.Label;
                                     }
-                                    CAPI.ICAPIStatus stat = hs.CAPIGetStatus(curfanmodedevref);
-                                    issDev.@params.Add(new ISSParamObject { key = "curfanmode", value = stat.Status });
+                                    issDev.@params.Add(new ISSParamObject { key = "curfanmode", value = hs.CAPIGetStatus(curfanmodedevref).Status });
                                     issDev.@params.Add(new ISSParamObject { key = "availablefanmodes", value = avail_modes });
                                     issDev.FanModeDevice = cdevice;
                                 }
@@ -172,9 +168,7 @@ namespace HSPI_ImperiHome
 
             if (modeCtrl != null)
             {
-                CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(modeCtrl);
-
-                if (resp != CAPI.CAPIControlResponse.All_Success)
+                if (hs.CAPIControlHandler(modeCtrl) != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} value to {1}", modeDevId, modeCtrl.ControlValue) };
             }
             else
@@ -193,9 +187,7 @@ namespace HSPI_ImperiHome
 
             if (modeCtrl != null)
             {
-                CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(modeCtrl);
-
-                if (resp != CAPI.CAPIControlResponse.All_Success)
+                if (hs.CAPIControlHandler(modeCtrl) != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} value to {1}", modeDevId, modeCtrl.ControlValue) };
             }
             else
@@ -227,9 +219,7 @@ namespace HSPI_ImperiHome
             {
                 spCtrl.ControlValue = setpoint;
                 
-                CAPI.CAPIControlResponse resp = hs.CAPIControlHandler(spCtrl);
-
-                if (resp != CAPI.CAPIControlResponse.All_Success)
+                if (hs.CAPIControlHandler(spCtrl) != CAPI.CAPIControlResponse.All_Success)
                     return new ISSActionResponseObject { success = false, errormsg = string.Format("problem while trying to set device {0} value to {1}", spDevId, setpoint) };
             }
             else

@@ -493,8 +493,7 @@ namespace HSPI_ImperiHome
 			DeviceTypeInfo dti = dev.get_DeviceType_Get(m_hs);
 			if (dti != null)
 			{
-				int devType = dti.Device_Type;
-				switch (devType)
+				switch (dti.Device_Type)
 				{
 				default:
 					break;
@@ -915,8 +914,7 @@ namespace HSPI_ImperiHome
 				DeviceTypeInfo dti = dev.get_DeviceType_Get(m_hs);
 				if (dti != null)
 				{
-					int devType = dti.Device_Type;
-					switch (devType)
+					switch (dti.Device_Type)
 					{
 					default:
 						break;

@@ -431,8 +431,6 @@ namespace HSPI_ImperiHome
                 return "";
             }
 
-            IHSApplication hs = m_objApp.HS;
-
             var strSB = new StringBuilder();
             strSB.AppendLine("<table cellspacing='0' cellpadding='5'  width='100%'>");
 
@@ -572,7 +570,6 @@ namespace HSPI_ImperiHome
             strSB.AppendLine("<td class='tablecolumn' >Delete </td>");
             strSB.AppendLine("</tr>");
 
-            int i = 1;
             foreach (SecurityDevice sec in m_objApp.SecurityDevices)
             {
                 int k = 2;
@@ -731,8 +728,6 @@ namespace HSPI_ImperiHome
 
                     strSB.AppendLine("</tr>");
                 }
-
-                ++i;
             }
 
             strSB.AppendLine("</table>");
@@ -746,8 +741,6 @@ namespace HSPI_ImperiHome
             {
                 return "";
             }
-
-            IHSApplication hs = m_objApp.HS;
 
             var strSB = new StringBuilder();
             strSB.AppendLine("<table cellspacing='0' cellpadding='5'  width='100%'>");
@@ -1558,8 +1551,6 @@ namespace HSPI_ImperiHome
 
         private string BuildAutoGenDevicesTab(AutoGenDeviceType type, string jqID)
         {
-            var hs = m_objApp.HS;
-
             var strSB = new StringBuilder();
             strSB.AppendLine("<table cellspacing='0' cellpadding='5'  width='100%'>");
 
@@ -1632,8 +1623,6 @@ namespace HSPI_ImperiHome
             {
                 return "";
             }
-
-            var hs = m_objApp.HS;
 
             var strSB = new StringBuilder();
             strSB.AppendLine("<table cellspacing='0' cellpadding='5'  width='100%'>");
@@ -1727,7 +1716,6 @@ namespace HSPI_ImperiHome
             try
             {
                 var parts = HttpUtility.ParseQueryString(data);
-                var hs = m_objApp.HS;
                 foreach (var p in parts.AllKeys)
                 {
                     if (p == null || p == "id")
