@@ -80,19 +80,19 @@ namespace HSPI_ImperiHome
                 }
             }
 
-            foreach (var Id in searchIds)
+            foreach (var id in searchIds)
             {
-                string name = app.HS.GetINISetting("CAMERAS", Id + "###name", "", app.IniFile);
-                Camera dev = new Camera(name, Id);
-                dev.Room = app.HS.GetINISetting("CAMERAS", Id + "###room", "", app.IniFile);
-                dev.LocalJpegUrl = app.HS.GetINISetting("CAMERAS", Id + "###localjpegurl", "", app.IniFile);
-                dev.LocalMjpegUrl = app.HS.GetINISetting("CAMERAS", Id + "###localmjpegurl", "", app.IniFile);
-                dev.RemoteJpegUrl = app.HS.GetINISetting("CAMERAS", Id + "###remotejpegurl", "", app.IniFile);
-                dev.RemoteMjpegUrl = app.HS.GetINISetting("CAMERAS", Id + "###remotemjpegurl", "", app.IniFile);
-                dev.Login = app.HS.GetINISetting("CAMERAS", Id + "###login", "", app.IniFile);
-                dev.Password = app.HS.GetINISetting("CAMERAS", Id + "###password", "", app.IniFile);
+                string name = app.HS.GetINISetting("CAMERAS", id + "###name", "", app.IniFile);
+                Camera dev = new Camera(name, id);
+                dev.Room = app.HS.GetINISetting("CAMERAS", id + "###room", "", app.IniFile);
+                dev.LocalJpegUrl = app.HS.GetINISetting("CAMERAS", id + "###localjpegurl", "", app.IniFile);
+                dev.LocalMjpegUrl = app.HS.GetINISetting("CAMERAS", id + "###localmjpegurl", "", app.IniFile);
+                dev.RemoteJpegUrl = app.HS.GetINISetting("CAMERAS", id + "###remotejpegurl", "", app.IniFile);
+                dev.RemoteMjpegUrl = app.HS.GetINISetting("CAMERAS", id + "###remotemjpegurl", "", app.IniFile);
+                dev.Login = app.HS.GetINISetting("CAMERAS", id + "###login", "", app.IniFile);
+                dev.Password = app.HS.GetINISetting("CAMERAS", id + "###password", "", app.IniFile);
                 devices.Add(dev);
-                s_idMax = Math.Max(Id, s_idMax);
+                s_idMax = Math.Max(id, s_idMax);
             }
 
             return devices;

@@ -71,17 +71,17 @@ namespace HSPI_ImperiHome
                 }
             }
 
-            foreach(var Id in searchIds)
+            foreach(var id in searchIds)
             {
-                string ip = app.HS.GetINISetting("CONTROL_API_DEVICES", Id + "###ip", "", app.IniFile);
+                string ip = app.HS.GetINISetting("CONTROL_API_DEVICES", id + "###ip", "", app.IniFile);
                 IPAddress addr;
                 if (!string.IsNullOrEmpty(ip) && IPAddress.TryParse(ip, out addr))
                 {
-                    ControlAPI dev = new ControlAPI(ip, Id);
-                    dev.Port = Convert.ToInt32(app.HS.GetINISetting("CONTROL_API_DEVICES", Id + "###port", "8080", app.IniFile));
-                    dev.Name = app.HS.GetINISetting("CONTROL_API_DEVICES", Id + "###name", "", app.IniFile);
+                    ControlAPI dev = new ControlAPI(ip, id);
+                    dev.Port = Convert.ToInt32(app.HS.GetINISetting("CONTROL_API_DEVICES", id + "###port", "8080", app.IniFile));
+                    dev.Name = app.HS.GetINISetting("CONTROL_API_DEVICES", id + "###name", "", app.IniFile);
                     devices.Add(dev);
-                    s_idMax = Math.Max(Id, s_idMax);
+                    s_idMax = Math.Max(id, s_idMax);
                 }                
             }
 

@@ -169,7 +169,7 @@ namespace HSPI_ImperiHome
     {
       StringBuilder stb = new StringBuilder();
       string sid = trigInfo.UID.ToString() + sUnique;
-      string dvf = "/Public/Nest/Triggers";
+      string folder = "/Public/Nest/Triggers";
       if (trigInfo.DataIn != null)
       {
         NameValueCollection parts = System.Web.HttpUtility.ParseQueryString(System.Text.Encoding.ASCII.GetString(trigInfo.DataIn));
@@ -177,11 +177,11 @@ namespace HSPI_ImperiHome
         {
           if (key.Equals("folder_" + sid))
           {
-            dvf = parts[key];
+            folder = parts[key];
           }
         }
       }
-      clsJQuery.jqTextBox txt = new clsJQuery.jqTextBox("folder_" + sid, "text", dvf, PAGENAME, 60, true);
+      clsJQuery.jqTextBox txt = new clsJQuery.jqTextBox("folder_" + sid, "text", folder, PAGENAME, 60, true);
       stb.Append("Dropbox folder: ");
       stb.Append(txt.Build());
       return stb.ToString();
@@ -191,17 +191,17 @@ namespace HSPI_ImperiHome
     {
       if (trigInfo.DataIn == null) { return "Error, trigInfo.DataIn is null"; }
       string sid = trigInfo.UID.ToString();
-      string dvf = "";
+      string folder = "";
       NameValueCollection parts = System.Web.HttpUtility.ParseQueryString(System.Text.Encoding.ASCII.GetString(trigInfo.DataIn));
       foreach (string key in parts.AllKeys)
       {
         if (key.StartsWith("folder_" + sid))
         {
-          dvf = parts[key];
+          folder = parts[key];
         }
       }
       return "Nest Trigger" + "<br>" +
-        "Dropbox folder: " + dvf;
+        "Dropbox folder: " + folder;
     }
 
     public IPlugInAPI.strMultiReturn TriggerProcessPostUI(System.Collections.Specialized.NameValueCollection postData, IPlugInAPI.strTrigActInfo trigInfoIN)
@@ -241,32 +241,32 @@ namespace HSPI_ImperiHome
     {
       if (trigInfo.DataIn == null) return false;
       string sid = trigInfo.UID.ToString();
-      string dvf = "";
+      string folder = "";
       NameValueCollection parts = System.Web.HttpUtility.ParseQueryString(System.Text.Encoding.ASCII.GetString(trigInfo.DataIn));
       foreach (string key in parts.AllKeys)
       {
         if (key.StartsWith("folder_" + sid))
         {
-          dvf = parts[key];
+          folder = parts[key];
         }
       }
-      if (dvf == "") { return false; }
+      if (folder == "") { return false; }
       return true;
     }
 
     public string GetFolderFromTrigger(IPlugInAPI.strTrigActInfo trigInfo)
     {
       string sid = trigInfo.UID.ToString();
-      string dvf = "";
+      string folder = "";
       NameValueCollection parts = System.Web.HttpUtility.ParseQueryString(System.Text.Encoding.ASCII.GetString(trigInfo.DataIn));
       foreach (string key in parts.AllKeys)
       {
         if (key.StartsWith("folder_" + sid))
         {
-          dvf = parts[key];
+          folder = parts[key];
         }
       }
-      return dvf.Trim().ToLower();
+      return folder.Trim().ToLower();
     }
 
   }

@@ -1,6 +1,6 @@
 namespace HSPI_ImperiHome
 {
-    // Called at the end of ImperiHomeApp.Init; nothing in the plug-in says more of what it does
+    // Called at the end of ImperiHomeApp.Init
     static class Oss
     {
         public static void Fire()

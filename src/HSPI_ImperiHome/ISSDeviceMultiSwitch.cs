@@ -25,10 +25,10 @@ namespace HSPI_ImperiHome
 
 
                     // build choices list here
-                    var ccp = hs.CAPIGetControlEx(mul.DvRef, false);
+                    var controls = hs.CAPIGetControlEx(mul.DvRef, false);
 
                     var choices = String.Empty;
-                    foreach (var cc in ccp)
+                    foreach (var cc in controls)
                     {
                         if (mul.IsControlHidden(cc.ControlValue))
                             continue;

@@ -54,7 +54,7 @@ namespace HSPI_ImperiHome
 
         protected string HandleRequest(string absolutePath)
         {          
-            String r = "";
+            String response = "";
 
             try
             {
@@ -62,12 +62,12 @@ namespace HSPI_ImperiHome
 
                 if (absolutePath.ToLower().StartsWith("/issapi/system"))
                 {
-                    r = Newtonsoft.Json.JsonConvert.SerializeObject(this.m_cache.SystemObject);
+                    response = Newtonsoft.Json.JsonConvert.SerializeObject(this.m_cache.SystemObject);
 
                 }
                 else if (absolutePath.ToLower().StartsWith("/issapi/rooms"))
                 {
-                    r = "{\"rooms\":" + Newtonsoft.Json.JsonConvert.SerializeObject(this.m_cache.ISSRooms) + "}";
+                    response = "{\"rooms\":" + Newtonsoft.Json.JsonConvert.SerializeObject(this.m_cache.ISSRooms) + "}";
                 }
                 else if (absolutePath.ToLower().StartsWith("/issapi/devices"))
                 {
@@ -82,7 +82,7 @@ namespace HSPI_ImperiHome
                         string actionName = mACTION.Groups[2].Value;
                         string actionParams = System.Web.HttpUtility.UrlDecode(mACTION.Groups[3].Value);
 
-                        r = Newtonsoft.Json.JsonConvert.SerializeObject(this.DoAction(devId, actionName, actionParams));
+                        response = Newtonsoft.Json.JsonConvert.SerializeObject(this.DoAction(devId, actionName, actionParams));
                     }
                     else if (mHISTO.Success)
                     {
@@ -93,25 +93,25 @@ namespace HSPI_ImperiHome
 
                         List<ISSHistoDataObject> histoData = GetHistoData(devId, paramKey, startDate, endDate);
 
-                        r = "{\"values\":" + Newtonsoft.Json.JsonConvert.SerializeObject(histoData) + "}";
+                        response = "{\"values\":" + Newtonsoft.Json.JsonConvert.SerializeObject(histoData) + "}";
                     }
                     else //all devices
                     {
 
-                        r = "{\"devices\":" + Newtonsoft.Json.JsonConvert.SerializeObject(this.m_cache.ISSDevices) + "}";
+                        response = "{\"devices\":" + Newtonsoft.Json.JsonConvert.SerializeObject(this.m_cache.ISSDevices) + "}";
                     }
                 }
                 else
                     Logger.LogDebug("Unknown request: {0}", absolutePath);
 
-                Logger.LogTrace("ISSServer Response: {0}", r);
+                Logger.LogTrace("ISSServer Response: {0}", response);
             }
             catch (Exception ex)
             {
                 Logger.LogError(ex.ToString());
             }
 
-            return r;
+            return response;
         }
 
         private ISSActionResponseObject DoAction(string deviceId, string actionName, string actionParams)

@@ -352,7 +352,7 @@ namespace HSPI_ImperiHome
 						DB = new Database();
 						DB.Init();
 
-						BuilListOfAllDevices();
+						BuildListOfAllDevices();
 
 						m_cameras = Camera.CreateCamerasFromIni();
 
@@ -458,9 +458,9 @@ namespace HSPI_ImperiHome
 				configPageName += ":" + m_instance;
 			}
 
-			var s = ISSServer as ISSServerHS;
-			if (s != null && page.StartsWith(s.PageName)) {
-				return s.GetPagePlugin(page, user, userRights, queryString);
+			var issServerHS = ISSServer as ISSServerHS;
+			if (issServerHS != null && page.StartsWith(issServerHS.PageName)) {
+				return issServerHS.GetPagePlugin(page, user, userRights, queryString);
 		
 			}
 			return m_configPage.GetPagePlugin(configPageName, user, userRights, queryString);
@@ -469,9 +469,9 @@ namespace HSPI_ImperiHome
 
 		public string PostBackProc(string page, string data, string user, int userRights)
 		{
-			var s = ISSServer as ISSServerHS;
-			if (s != null && page.StartsWith(s.PageName)) {
-				return s.PostBackProc(page, data, user, userRights);
+			var issServerHS = ISSServer as ISSServerHS;
+			if (issServerHS != null && page.StartsWith(issServerHS.PageName)) {
+				return issServerHS.PostBackProc(page, data, user, userRights);
 		
 			}
 			return m_configPage.postBackProc(page, data, user, userRights);
@@ -527,17 +527,17 @@ namespace HSPI_ImperiHome
 			}
 		}
 		
-		private void BuilListOfAllDevices()
+		private void BuildListOfAllDevices()
 		{
 			try
 			{
-				clsDeviceEnumeration visit = (clsDeviceEnumeration) m_hs.GetDeviceEnumerator();
+				clsDeviceEnumeration deviceEnumerator = (clsDeviceEnumeration) m_hs.GetDeviceEnumerator();
 
-				if (visit != null)
+				if (deviceEnumerator != null)
 				{
-					while (visit.Finished == false)
+					while (deviceEnumerator.Finished == false)
 					{
-						DeviceClass dev = visit.GetNext();
+						DeviceClass dev = deviceEnumerator.GetNext();
 
 						string location = dev.get_Location(null);
 						string location2 = dev.get_Location2(null);
@@ -599,7 +599,7 @@ namespace HSPI_ImperiHome
 			}
 			catch (Exception ex)
 			{
-				Logger.LogError($"{nameof(BuilListOfAllDevices)}: {ex.Message}");
+				Logger.LogError($"{nameof(BuildListOfAllDevices)}: {ex.Message}");
 				Logger.LogDebug($"Stack: {ex.StackTrace}");
 			}
 		}
@@ -611,7 +611,7 @@ namespace HSPI_ImperiHome
 			{
 				m_allAutoGenDevices[(int)type].Clear();
 			}
-			BuilListOfAllDevices();
+			BuildListOfAllDevices();
 		}
 	
 		public void HSEvent(Enums.HSEvent eventType, Object[] parms)
@@ -796,7 +796,7 @@ namespace HSPI_ImperiHome
 					foreach (string h in hosts) {
 						if (h.Trim().ToLower().StartsWith("imperihome:")) {
 							// Forward to ControlAPI device
-							var controlAPI = m_controlAPIDevices.Find( player => (h.Trim().Substring(11) == player.Name));
+							var controlAPI = m_controlAPIDevices.Find( dev => (h.Trim().Substring(11) == dev.Name));
 							if (controlAPI != null) {
 								translatorDevices.Add(controlAPI);
 								if (!translatorHosts.Equals("")) {
@@ -1102,9 +1102,9 @@ namespace HSPI_ImperiHome
 
 		public int AddNewSecurityDevice()
 		{
-			var sensor = new SecurityDevice(0);
-			m_securityDevices.Add(sensor);
-			return sensor.Id;
+			var securityDevice = new SecurityDevice(0);
+			m_securityDevices.Add(securityDevice);
+			return securityDevice.Id;
 		}
 		
 		private List<SecurityDevice> FindSecurityDeviceFromDeviceRef(int dvRef) {
@@ -1113,11 +1113,11 @@ namespace HSPI_ImperiHome
 
 		public void DeleteSecurityDevice(int id)
 		{
-			var sensor = m_securityDevices.Find(sec => (sec.Id == id));
-			if (sensor != null) {
-				sensor.DeleteFromIni();
-				m_securityDevices.Remove(sensor);
-				m_cache.RemoveSecurityDevice(sensor);
+			var securityDevice = m_securityDevices.Find(sec => (sec.Id == id));
+			if (securityDevice != null) {
+				securityDevice.DeleteFromIni();
+				m_securityDevices.Remove(securityDevice);
+				m_cache.RemoveSecurityDevice(securityDevice);
 				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
@@ -1126,19 +1126,19 @@ namespace HSPI_ImperiHome
 
 		public void SetSecurityDeviceType(int id, ISSDeviceType type)
 		{
-			var sensor = m_securityDevices.Find(sec => (sec.Id == id));
-			if (sensor != null) {
-				sensor.Type = type;
-				sensor.DvRef1 = 0;
-				sensor.DvRef2 = 0;
-				if (!sensor.NameOverride) {
-					sensor.Name = string.Empty;
+			var securityDevice = m_securityDevices.Find(sec => (sec.Id == id));
+			if (securityDevice != null) {
+				securityDevice.Type = type;
+				securityDevice.DvRef1 = 0;
+				securityDevice.DvRef2 = 0;
+				if (!securityDevice.NameOverride) {
+					securityDevice.Name = string.Empty;
 				}
-				if (!sensor.RoomOverride) {
-					sensor.Room = string.Empty;
+				if (!securityDevice.RoomOverride) {
+					securityDevice.Room = string.Empty;
 				}
-				sensor.SaveToIni();
-				m_cache.RemoveSecurityDevice(sensor);
+				securityDevice.SaveToIni();
+				m_cache.RemoveSecurityDevice(securityDevice);
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
 			}		
@@ -1146,12 +1146,12 @@ namespace HSPI_ImperiHome
 
 		public void SetSecurityDeviceName(int id, string name)
 		{
-			var sensor = m_securityDevices.Find(sec => (sec.Id == id));
-			if (sensor != null) {
-				sensor.Name = name;
-				sensor.NameOverride = true;
-				sensor.SaveToIni();
-				m_cache.UpdateSecurityDevice(sensor);
+			var securityDevice = m_securityDevices.Find(sec => (sec.Id == id));
+			if (securityDevice != null) {
+				securityDevice.Name = name;
+				securityDevice.NameOverride = true;
+				securityDevice.SaveToIni();
+				m_cache.UpdateSecurityDevice(securityDevice);
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
 			}
@@ -1159,12 +1159,12 @@ namespace HSPI_ImperiHome
 
 		public void SetSecurityDeviceRoom(int id, string room)
 		{
-			var sensor = m_securityDevices.Find(sec => (sec.Id == id));
-			if (sensor != null) {
-				sensor.Room = room;
-				sensor.RoomOverride = true;
-				sensor.SaveToIni();
-				m_cache.UpdateSecurityDevice(sensor);
+			var securityDevice = m_securityDevices.Find(sec => (sec.Id == id));
+			if (securityDevice != null) {
+				securityDevice.Room = room;
+				securityDevice.RoomOverride = true;
+				securityDevice.SaveToIni();
+				m_cache.UpdateSecurityDevice(securityDevice);
 				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
@@ -1173,15 +1173,15 @@ namespace HSPI_ImperiHome
 
 		public void SetSecurityDeviceDevice(int id, int index, int dvRef)
 		{
-			var sensor = m_securityDevices.Find(sec => (sec.Id == id));
-			if (sensor != null) {
+			var securityDevice = m_securityDevices.Find(sec => (sec.Id == id));
+			if (securityDevice != null) {
 				if (index == 1) {
-					sensor.DvRef1 = dvRef;
+					securityDevice.DvRef1 = dvRef;
 				} else {
-					sensor.DvRef2 = dvRef;
+					securityDevice.DvRef2 = dvRef;
 				}
-				sensor.SaveToIni();
-				m_cache.UpdateSecurityDevice(sensor);
+				securityDevice.SaveToIni();
+				m_cache.UpdateSecurityDevice(securityDevice);
 				m_cache.UpdateRooms();
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
@@ -1190,11 +1190,11 @@ namespace HSPI_ImperiHome
 		
 		public void SetSecurityDeviceStatusOK(int id, double statusOK)
 		{
-			var sensor = m_securityDevices.Find(sec => (sec.Id == id));
-			if (sensor != null) {
-				sensor.StatusOK = statusOK;
-				sensor.SaveToIni();
-				m_cache.UpdateSecurityDevice(sensor);
+			var securityDevice = m_securityDevices.Find(sec => (sec.Id == id));
+			if (securityDevice != null) {
+				securityDevice.StatusOK = statusOK;
+				securityDevice.SaveToIni();
+				m_cache.UpdateSecurityDevice(securityDevice);
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
 			}
@@ -1202,11 +1202,11 @@ namespace HSPI_ImperiHome
 
 		public void SetSecurityDeviceStatusAlarm(int id, double statusAlarm)
 		{
-			var sensor = m_securityDevices.Find(sec => (sec.Id == id));
-			if (sensor != null) {
-				sensor.StatusAlarm = statusAlarm;
-				sensor.SaveToIni();
-				m_cache.UpdateSecurityDevice(sensor);
+			var securityDevice = m_securityDevices.Find(sec => (sec.Id == id));
+			if (securityDevice != null) {
+				securityDevice.StatusAlarm = statusAlarm;
+				securityDevice.SaveToIni();
+				m_cache.UpdateSecurityDevice(securityDevice);
 			} else {
 				Logger.LogError("Can't find security device id=" + id);
 			}
@@ -1727,7 +1727,7 @@ namespace HSPI_ImperiHome
 		
 		public void AddControlAPIDevice(string ip)
 		{
-			if (System.Net.IPAddress.TryParse(ip, out var test)) {
+			if (System.Net.IPAddress.TryParse(ip, out _)) {
 				var controlAPI = new ControlAPI(ip, 0);
 				controlAPI.QueryDeviceName();
 				controlAPI.SaveToIni();

@@ -105,7 +105,7 @@ namespace HSPI_ImperiHome
         // Create all SecurityDevices known from the ini file
         public static List<SecurityDevice> CreateSecurityDevicesFromIni()
         {
-            List<SecurityDevice> sensors = new List<SecurityDevice>();
+            List<SecurityDevice> securityDevices = new List<SecurityDevice>();
             ImperiHomeApp imperiHomeApp = ImperiHomeApp.GetInstance();
             string[] keys = imperiHomeApp.HS.GetINISection("SECURITY_DEVICES", imperiHomeApp.IniFile).Split('\0');
             List<int> ids = new List<int>();
@@ -132,10 +132,10 @@ namespace HSPI_ImperiHome
                 securityDevice.DvRef2 = Convert.ToInt32(imperiHomeApp.HS.GetINISetting("SECURITY_DEVICES", id + "###" + "dvref2", "0", imperiHomeApp.IniFile));
                 securityDevice.StatusOK = Convert.ToDouble(imperiHomeApp.HS.GetINISetting("SECURITY_DEVICES", id + "###" + "statusok", "0", imperiHomeApp.IniFile));
                 securityDevice.StatusAlarm = Convert.ToDouble(imperiHomeApp.HS.GetINISetting("SECURITY_DEVICES", id + "###" + "statusalarm", "1", imperiHomeApp.IniFile));
-                sensors.Add(securityDevice);
+                securityDevices.Add(securityDevice);
                 s_idMax = Math.Max(id, s_idMax);
             }
-            return sensors;
+            return securityDevices;
         }
 
         public static bool IsSecurityDevice(ISSDeviceType type)

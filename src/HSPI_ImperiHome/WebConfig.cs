@@ -460,8 +460,8 @@ namespace HSPI_ImperiHome
                 strSB.AppendLine("<td class='tablecell' >" + HttpUtility.HtmlEncode(cam.Name) + " </td>");
 
                 strSB.AppendLine("<td class='tablecell' align='left'>");
-                var oName = new clsJQuery.jqTextBox("cam_" + cam.Id + "_room", "text", cam.Room, PageName, 15, false);
-                strSB.AppendLine(oName.Build());
+                var textRoom = new clsJQuery.jqTextBox("cam_" + cam.Id + "_room", "text", cam.Room, PageName, 15, false);
+                strSB.AppendLine(textRoom.Build());
                 strSB.AppendLine("</td>");
 
                 strSB.AppendLine("<td class='tablecell' align='left'>");
@@ -572,11 +572,11 @@ namespace HSPI_ImperiHome
 
             foreach (SecurityDevice sec in m_objApp.SecurityDevices)
             {
-                int k = 2;
+                int numberOfRows = 2;
 
                 strSB.AppendLine("<tr>");
 
-                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + k + "'>");
+                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + numberOfRows + "'>");
                 if (m_editId == sec.Id)
                 {
                     var droplistType = new clsJQuery.jqDropList("sec_" + sec.Id + "_type", PageName, false);
@@ -595,7 +595,7 @@ namespace HSPI_ImperiHome
                 }
                 strSB.AppendLine("</td>");
 
-                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + k + "'>");
+                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + numberOfRows + "'>");
                 if (m_editId == sec.Id)
                 {
                     var droplistDevice1 = new clsJQuery.jqDropList("sec_" + sec.Id + "_device1", PageName, false);
@@ -647,7 +647,7 @@ namespace HSPI_ImperiHome
                 }
                 strSB.AppendLine("</td>");
 
-                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + k + "'>");
+                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + numberOfRows + "'>");
                 if (m_editId == sec.Id)
                 {
                     var textName = new clsJQuery.jqTextBox("sec_" + sec.Id + "_name", "text", sec.Name, PageName, 15, false);
@@ -660,7 +660,7 @@ namespace HSPI_ImperiHome
 
                 strSB.AppendLine("</td>");
 
-                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + k + "'>");
+                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + numberOfRows + "'>");
                 if (m_editId == sec.Id)
                 {
                     var textRoom = new clsJQuery.jqTextBox("sec_" + sec.Id + "_room", "text", sec.Room, PageName, 15, false);
@@ -673,14 +673,14 @@ namespace HSPI_ImperiHome
 
                 strSB.AppendLine("</td>");
 
-                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + k + "'>");
+                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + numberOfRows + "'>");
                 var btnEditSecurityDevice = new clsJQuery.jqButton("sec_" + sec.Id + "_edit", "Edit", PageName, false);
                 btnEditSecurityDevice.imagePathNormal = "images/HomeSeer/ui/Edit.png";
                 btnEditSecurityDevice.toolTip = "Edit this security device";
                 strSB.AppendLine(btnEditSecurityDevice.Build());
                 strSB.AppendLine("</td>");
 
-                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + k + "'>");
+                strSB.AppendLine("<td class='tablecell' align='left' rowspan='" + numberOfRows + "'>");
                 var btnDeleteSecurityDevice = new clsJQuery.jqButton("sec_" + sec.Id + "_delete", "Delete", PageName, false);
                 btnDeleteSecurityDevice.imagePathNormal = "images/HomeSeer/ui/Delete.png";
                 btnDeleteSecurityDevice.toolTip = "Delete this security device";
@@ -689,7 +689,7 @@ namespace HSPI_ImperiHome
 
                 strSB.AppendLine("</tr>");
 
-                if (k > 1)
+                if (numberOfRows > 1)
                 {
                     strSB.AppendLine("<tr>");
 
@@ -1549,7 +1549,7 @@ namespace HSPI_ImperiHome
             return strSB.ToString();
         }
 
-        private string BuildAutoGenDevicesTab(AutoGenDeviceType type, string jqID)
+        private string BuildAutoGenDevicesTab(AutoGenDeviceType type, string idPrefix)
         {
             var strSB = new StringBuilder();
             strSB.AppendLine("<table cellspacing='0' cellpadding='5'  width='100%'>");
@@ -1566,7 +1566,7 @@ namespace HSPI_ImperiHome
                 strSB.AppendLine(curKey.Value);
                 strSB.AppendLine("</td>");
                 strSB.AppendLine("<td class='tablecell' style='vertical-align: top; text-align: center; width: 8%'>");
-                var oEnable = new clsJQuery.jqCheckBox(jqID + "_" + curKey.Key + "_enable", "", PageName, true, false);
+                var oEnable = new clsJQuery.jqCheckBox(idPrefix + "_" + curKey.Key + "_enable", "", PageName, true, false);
                 oEnable.@checked = m_objApp.IsAutoGenDeviceEnabled(type, curKey.Key);
                 strSB.AppendLine(oEnable.Build());
                 strSB.AppendLine("</td></tr>");
@@ -1665,10 +1665,10 @@ namespace HSPI_ImperiHome
                 strSB.AppendLine("</td>");
 
                 strSB.AppendLine("<td class='tablecell' align='left'>");
-                var btnDeleteCameraSetup = new clsJQuery.jqButton("cap_" + cap.Id + "_delete", "Delete", PageName, false);
-                btnDeleteCameraSetup.imagePathNormal = "images/HomeSeer/ui/Delete.png";
-                btnDeleteCameraSetup.toolTip = "Delete this device";
-                strSB.AppendLine(btnDeleteCameraSetup.Build());
+                var btnDeleteControlAPIDevice = new clsJQuery.jqButton("cap_" + cap.Id + "_delete", "Delete", PageName, false);
+                btnDeleteControlAPIDevice.imagePathNormal = "images/HomeSeer/ui/Delete.png";
+                btnDeleteControlAPIDevice.toolTip = "Delete this device";
+                strSB.AppendLine(btnDeleteControlAPIDevice.Build());
                 strSB.AppendLine("</td>");
 
                 strSB.AppendLine("</tr>");

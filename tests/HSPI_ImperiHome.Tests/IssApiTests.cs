@@ -6,7 +6,7 @@ using Xunit;
 
 namespace HSPI_ImperiHome.Tests
 {
-    // The ImperiHome app's jobs on the ISS API, against the stand-in's sample house
+    // What the ImperiHome app asks of the ISS API, against the stand-in's sample house
     public class IssApiTests
     {
         private static JObject Act(Plugin plugin, string id, string action, string param = "")
