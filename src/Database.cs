@@ -86,7 +86,7 @@ namespace HSPI_ImperiHome
             {
                 string sql = "INSERT INTO dev_histo_data (dvref, date, value) VALUES (@dvref, @date, @value)";
                 Logger.LogTrace("SQL:" + sql + string.Format(" [{0}, {1}, {2}]", dvRef, date, value.ToString(CultureInfo.InvariantCulture)));
-                SQLiteCommand command = new SQLiteCommand(sql, m_con);
+                using SQLiteCommand command = new SQLiteCommand(sql, m_con);
                 command.Parameters.AddWithValue("@dvref", dvRef);
                 command.Parameters.AddWithValue("@date", date);
                 command.Parameters.AddWithValue("@value", value);
@@ -107,11 +107,11 @@ namespace HSPI_ImperiHome
             {
                 string sql = "SELECT * FROM dev_histo_data WHERE dvRef==@dvref AND date>=@startdate AND date<=@enddate ORDER BY date ASC";
                 Logger.LogTrace("SQL:" + sql + string.Format(" [{0}, {1}, {2}]", dvRef, startDate, endDate));
-                SQLiteCommand command = new SQLiteCommand(sql, m_con);
+                using SQLiteCommand command = new SQLiteCommand(sql, m_con);
                 command.Parameters.AddWithValue("@dvref", dvRef);
                 command.Parameters.AddWithValue("@startdate", startDate);
                 command.Parameters.AddWithValue("@enddate", endDate);
-                SQLiteDataReader reader = command.ExecuteReader();
+                using SQLiteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
                     res.Add(new ISSHistoDataObject() { date = (long)reader["date"], value = (double)reader["value"] });

@@ -42,7 +42,7 @@ namespace HSPI_ImperiHome
                         CAPI.CAPIControl[] controls = hs.CAPIGetControlEx(shu.DvRef, true);
                         CAPI.CAPIControl cSetLevel = Array.Find(controls, c => (c.Range != null) && (c.Range.RangeStart == shu.CtrlSetLevel));
 
-                        if ((value >= cSetLevel.Range.RangeStart) && (value <= cSetLevel.Range.RangeEnd))
+                        if ((cSetLevel != null) && (value >= cSetLevel.Range.RangeStart) && (value <= cSetLevel.Range.RangeEnd))
                             level = Util.CustomScaleValueToPercent((int)value, (int)cSetLevel.Range.RangeStart, (int)cSetLevel.Range.RangeEnd);
                     }
 
@@ -86,7 +86,8 @@ namespace HSPI_ImperiHome
             else if (Data.CtrlSetLevel != Shutter.UNKNOWN_CTRL)
             { 
                 c = Array.Find(allControls, ctrl => (ctrl.Range != null) && (ctrl.Range.RangeStart == Data.CtrlSetLevel));
-                c.ControlValue = Util.PercentToCustomScaleValue((int)level, (int)c.Range.RangeStart, (int)c.Range.RangeEnd);
+                if (c != null)
+                    c.ControlValue = Util.PercentToCustomScaleValue((int)level, (int)c.Range.RangeStart, (int)c.Range.RangeEnd);
             }
 
             if (c != null)

@@ -352,7 +352,7 @@ namespace HSPI_ImperiHome
 						DB = new Database();
 						DB.Init();
 
-						BuildListOfAllDevices();
+						lock (m_allDevices) BuildListOfAllDevices();
 
 						m_cameras = Camera.CreateCamerasFromIni();
 
@@ -606,12 +606,15 @@ namespace HSPI_ImperiHome
 
 		public void RebuildListOfAllDevices()
 		{
-			m_allDevices.Clear();
-			foreach (AutoGenDeviceType type in Enum.GetValues(typeof(AutoGenDeviceType)))
+			lock (m_allDevices)
 			{
-				m_allAutoGenDevices[(int)type].Clear();
+				m_allDevices.Clear();
+				foreach (AutoGenDeviceType type in Enum.GetValues(typeof(AutoGenDeviceType)))
+				{
+					m_allAutoGenDevices[(int)type].Clear();
+				}
+				BuildListOfAllDevices();
 			}
-			BuildListOfAllDevices();
 		}
 	
 		public void HSEvent(Enums.HSEvent eventType, Object[] parms)
@@ -680,41 +683,44 @@ namespace HSPI_ImperiHome
 					case Enums.HSEvent.CONFIG_CHANGE:
 						if ((ConfigChangeType)parms[1] == ConfigChangeType.DeviceChange) {
 							int changedDevRef = (int)parms[3];
-							if ((int)parms[4] == 1) {
-								Logger.LogDebug($"Device {changedDevRef} added");
-								m_cache.UpdateDevice(changedDevRef);
-
-								DeviceClass dev = (DeviceClass)m_hs.GetDeviceByRef(changedDevRef);
-								string location = dev.get_Location(null);
-								string location2 = dev.get_Location2(null);
-								string key = location2 + " " + location + " " + dev.get_Name(null);
-								m_allDevices.Add(changedDevRef, key.Trim());
-							} else if ((int)parms[4] == 2) {
-								// Device Deleted
-								Logger.LogDebug($"Device {changedDevRef} deleted");
-								m_cache.RemoveDevice(changedDevRef);
-								m_allDevices.Remove(changedDevRef);
-							} else if ((int)parms[4] == 3) {
-								// Device Changed
-								if (m_allDevices.ContainsKey(changedDevRef)) {
-									Logger.LogDebug($"Device {changedDevRef} changed");
-									string oldValue = (string)parms[5];
-									if (oldValue.Contains("Name") || oldValue.Contains("Location")) {
-										DeviceClass dev = (DeviceClass)m_hs.GetDeviceByRef(changedDevRef);
-										string location = dev.get_Location(null);
-										string location2 = dev.get_Location2(null);
-										string key = location2 + " " + location + " " + dev.get_Name(null);
-										m_allDevices[changedDevRef] = key.Trim();
-										m_cache.UpdateDevice(changedDevRef);
-										m_cache.UpdateRooms();
-									}
-								} else {
+							lock (m_allDevices)
+							{
+								if ((int)parms[4] == 1) {
 									Logger.LogDebug($"Device {changedDevRef} added");
+									m_cache.UpdateDevice(changedDevRef);
+
 									DeviceClass dev = (DeviceClass)m_hs.GetDeviceByRef(changedDevRef);
 									string location = dev.get_Location(null);
 									string location2 = dev.get_Location2(null);
 									string key = location2 + " " + location + " " + dev.get_Name(null);
 									m_allDevices.Add(changedDevRef, key.Trim());
+								} else if ((int)parms[4] == 2) {
+									// Device Deleted
+									Logger.LogDebug($"Device {changedDevRef} deleted");
+									m_cache.RemoveDevice(changedDevRef);
+									m_allDevices.Remove(changedDevRef);
+								} else if ((int)parms[4] == 3) {
+									// Device Changed
+									if (m_allDevices.ContainsKey(changedDevRef)) {
+										Logger.LogDebug($"Device {changedDevRef} changed");
+										string oldValue = (string)parms[5];
+										if (oldValue.Contains("Name") || oldValue.Contains("Location")) {
+											DeviceClass dev = (DeviceClass)m_hs.GetDeviceByRef(changedDevRef);
+											string location = dev.get_Location(null);
+											string location2 = dev.get_Location2(null);
+											string key = location2 + " " + location + " " + dev.get_Name(null);
+											m_allDevices[changedDevRef] = key.Trim();
+											m_cache.UpdateDevice(changedDevRef);
+											m_cache.UpdateRooms();
+										}
+									} else {
+										Logger.LogDebug($"Device {changedDevRef} added");
+										DeviceClass dev = (DeviceClass)m_hs.GetDeviceByRef(changedDevRef);
+										string location = dev.get_Location(null);
+										string location2 = dev.get_Location2(null);
+										string key = location2 + " " + location + " " + dev.get_Name(null);
+										m_allDevices.Add(changedDevRef, key.Trim());
+									}
 								}
 							}
 						} else if ((ConfigChangeType)parms[1] == ConfigChangeType.EventChange) {
@@ -755,20 +761,23 @@ namespace HSPI_ImperiHome
 
 		public void PollSensorDevices(Object source, ElapsedEventArgs e)
 		{
-			foreach (var sensor in m_sensors)
+			lock (m_sensors)
 			{
-				if (sensor.Graphable1)
+				foreach (var sensor in m_sensors)
 				{
-					try
+					if (sensor.Graphable1)
 					{
-						var dev = (DeviceClass)m_hs.GetDeviceByRef(sensor.DvRef1);
-						double devValue = dev.get_devValue(null);
-						DB.WriteDevHistoData(sensor.DvRef1, (long)Util.DateTimeToUnixTimestamp(DateTime.Now), devValue);
-					}
-					catch (Exception ex)
-					{
-						Logger.LogError($"{nameof(PollSensorDevices)}: {ex.Message}");
-						Logger.LogDebug($"Stack: {ex.StackTrace}");
+						try
+						{
+							var dev = (DeviceClass)m_hs.GetDeviceByRef(sensor.DvRef1);
+							double devValue = dev.get_devValue(null);
+							DB.WriteDevHistoData(sensor.DvRef1, (long)Util.DateTimeToUnixTimestamp(DateTime.Now), devValue);
+						}
+						catch (Exception ex)
+						{
+							Logger.LogError($"{nameof(PollSensorDevices)}: {ex.Message}");
+							Logger.LogDebug($"Stack: {ex.StackTrace}");
+						}
 					}
 				}
 			}
@@ -837,7 +846,7 @@ namespace HSPI_ImperiHome
 				if (forward2HS)
 				{
 					// Forward to main speak proxy
-					m_hs.SpeakProxy(device, text, wait, host);
+					m_hs.SpeakProxy(device, text, wait, hsHosts.Equals("") ? host : hsHosts);
 				}
 			}
 			catch (Exception ex)
@@ -1215,7 +1224,7 @@ namespace HSPI_ImperiHome
 		public int AddNewSensor()
 		{
 			var sensor = new Sensor(0);
-			m_sensors.Add(sensor);
+			lock (m_sensors) m_sensors.Add(sensor);
 			return sensor.Id;
 		}
 		
@@ -1228,7 +1237,7 @@ namespace HSPI_ImperiHome
 			var sensor = m_sensors.Find(sen => (sen.Id == id));
 			if (sensor != null) {
 				sensor.DeleteFromIni();
-				m_sensors.Remove(sensor);
+				lock (m_sensors) m_sensors.Remove(sensor);
 				m_cache.RemoveSensor(sensor);
 				m_cache.UpdateRooms();
 			} else {

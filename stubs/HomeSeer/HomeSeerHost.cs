@@ -416,7 +416,7 @@ namespace HomeSeerAPI
         {
             lock (m_lock)
             {
-                Spoken.Add(text);
+                Spoken.Add(string.IsNullOrEmpty(host) ? text : host + ": " + text);
             }
             Console.WriteLine("HomeSeer speaks{0}: {1}", string.IsNullOrEmpty(host) ? "" : " on " + host, text);
         }

@@ -219,6 +219,11 @@ namespace HSPI_ImperiHome.Tests
             AssertDone(Act(plugin, "H" + id, "pulseShutter", "down"));
             Assert.Equal(0, plugin.Value(50));
             Assert.Equal("cannot parse params sideways for pulseShutter action", (string)Act(plugin, "H" + id, "pulseShutter", "sideways")["errormsg"]);
+
+            // a set-level control the device no longer has: the shutter stays listed, and setLevel says so
+            plugin.App.SetShutterSetLevelControl(id, 5);
+            Assert.Equal("0", Plugin.Param(plugin.Device("H" + id), "Level"));
+            Assert.Equal("can't find  control for device 50", (string)Act(plugin, "H" + id, "setLevel", "40")["errormsg"]);
         }
 
         [Fact]

@@ -140,15 +140,20 @@ namespace HSPI_ImperiHome.Tests
             Assert.Equal("", hall.Heard);
             Assert.Empty(plugin.HS.Spoken);
 
+            // HomeSeer gets the hosts that are not tablets
+            plugin.HS.Speak("Doorbell", "imperihome:Hall,Office");
+            Assert.Contains("-> says \"Doorbell\" at volume 30", hall.Heard);
+            Assert.Equal(new[] { "Office: Doorbell" }, plugin.HS.Spoken);
+
             plugin.HS.Speak("Dinner", "");
             Assert.Contains("-> says \"Dinner\" at volume 30", kitchen.Heard);
             Assert.Contains("-> says \"Dinner\" at volume 30", hall.Heard);
-            Assert.Equal(new[] { "Dinner" }, plugin.HS.Spoken);
+            Assert.Equal(new[] { "Office: Doorbell", "Dinner" }, plugin.HS.Spoken);
 
             plugin.Post("forward_speak_actions_to_hs=unchecked");
             plugin.HS.Speak("Lights out", "");
             Assert.Contains("-> says \"Lights out\"", hall.Heard);
-            Assert.Equal(new[] { "Dinner" }, plugin.HS.Spoken);
+            Assert.Equal(new[] { "Office: Doorbell", "Dinner" }, plugin.HS.Spoken);
 
             plugin.Post("enable_speak_proxy=unchecked");
             Assert.Null(plugin.HS.SpeakProxyPlugIn);
